@@ -1,0 +1,7 @@
+/*
+ * Declares an Enums class with no members.
+ */
+using UnityEngine;
+
+public class Enums {
+}

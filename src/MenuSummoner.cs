@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.UI;
+using SpectrumVisualization;
+
+public class MenuSummoner : MonoBehaviour {
+}

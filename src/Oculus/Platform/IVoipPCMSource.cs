@@ -1,0 +1,13 @@
+/*
+ * PCM source contract: fill a buffer, set a sender ID, update, and peek size.
+ */
+namespace Oculus.Platform
+{
+    public interface IVoipPCMSource
+    {
+        int GetPCM(float[] dest, int length);
+        void SetSenderID(ulong senderID);
+        void Update();
+        int PeekSizeElements();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PointOfInterestController : MonoBehaviour {
+
+    public float time;
+}
