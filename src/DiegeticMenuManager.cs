@@ -265,9 +265,9 @@ public class DiegeticMenuManager : MonoBehaviour
 
     public void UpdateLoopInfo(bool bLoop, float startLoopTime, float endLoopTime)
     {
-        loopToggle.Set(bLoop);
-        eventCycleToggle.Set(!bLoop);
-        eventLoopToggle.Set(bLoop);
+        loopToggle.SetValue(bLoop);
+        eventCycleToggle.SetValue(!bLoop);
+        eventLoopToggle.SetValue(bLoop);
         startLoopTimeText.text = String.Format("{0:###.###}", startLoopTime);
         endLoopTimeText.text = String.Format("{0:###.###}", endLoopTime);
     }
@@ -302,7 +302,7 @@ public class DiegeticMenuManager : MonoBehaviour
 
     public void UpdateCurrentEventLabelInfo(int currentEventIndex)
     {
-        eventsList.Set(currentEventIndex);
+        eventsList.SetValue(currentEventIndex);
         eventsList.captionText.text = eventsList.options[currentEventIndex].text;
     }
 
@@ -394,7 +394,7 @@ public class DiegeticMenuManager : MonoBehaviour
         {
             if (objectName.Equals(activeModelUISectionSliderComponentsInChildren[i].transform.parent.gameObject.name, StringComparison.OrdinalIgnoreCase))
             {
-                activeModelUISectionSliderComponentsInChildren[i].Set(val);
+                activeModelUISectionSliderComponentsInChildren[i].SetValue(val);
                 if (val == 0)
                     SetModelToggleIsOn(objectName, false);
                 return;
@@ -404,7 +404,7 @@ public class DiegeticMenuManager : MonoBehaviour
         {
             if (objectName.Equals(passiveModelUISectionSliderComponentsInChildren[i].transform.parent.gameObject.name, StringComparison.OrdinalIgnoreCase))
             {
-                passiveModelUISectionSliderComponentsInChildren[i].Set(val);
+                passiveModelUISectionSliderComponentsInChildren[i].SetValue(val);
                 if (val == 0)
                     SetModelToggleIsOn(objectName, false);
                 return;
@@ -438,7 +438,7 @@ public class DiegeticMenuManager : MonoBehaviour
 
         for (int i = 0; i < passiveModelUISectionSliderComponentsInChildren.Length; ++i)
         {
-            modelPresets[presetNum].activeOpacities[i] = passiveModelUISectionSliderComponentsInChildren[i].value;
+            modelPresets[presetNum].passiveOpacities[i] = passiveModelUISectionSliderComponentsInChildren[i].value;
         }
 
         Text[] textChildren = presetsLoadUISection.transform.GetComponentsInChildren<Text>();
@@ -474,7 +474,7 @@ public class DiegeticMenuManager : MonoBehaviour
 
         for (int i = 0; i < passiveModelUISectionSliderComponentsInChildren.Length; ++i)
         {
-            passiveModelUISectionSliderComponentsInChildren[i].value = modelPresets[presetNum].activeOpacities[i];
+            passiveModelUISectionSliderComponentsInChildren[i].value = modelPresets[presetNum].passiveOpacities[i];
         }
     }
 

@@ -169,14 +169,6 @@ public class EventManager : MonoBehaviour
 
     private bool initializationDone;
 
-    // This unfortunately has to be done via reflection, as for performance reasons,
-    // Unity likes to keep ending the StringBuilder string with a zero byte,
-    // without incrementing its Length. And ToString() does not simply return the
-    // given number of characters from its array, but instead searches whole array
-    // for zeroes.
-    private static System.Reflection.FieldInfo _sb_str_info =
-        typeof(StringBuilder).GetField("_str", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-
     private void Awake()
     {
         instance = this;
@@ -946,7 +938,7 @@ public class EventManager : MonoBehaviour
             mutableString.Append(' ');
         }
 
-        string str = _sb_str_info.GetValue(mutableString) as string;
+        string str = mutableString.ToString();
 
         return (dict.ContainsKey(str) ? dict[str] : -1);
     }
@@ -1153,7 +1145,7 @@ public class EventManager : MonoBehaviour
 
     private System.Collections.IEnumerator LoadEventDataBundle()
     {
-        string path = Application.streamingAssetsPath + "/AssetBundles/" + Utility.GetPlatformName() + "/eventdata";
+        string path = Application.streamingAssetsPath + "/AssetBundles/" + AssetBundles.Utility.GetPlatformName() + "/eventdata";
         AssetBundleCreateRequest bundleRequest = AssetBundle.LoadFromFileAsync(path);
         yield return bundleRequest;
         this.eventDataBundle = bundleRequest.assetBundle;
@@ -1161,7 +1153,7 @@ public class EventManager : MonoBehaviour
     }
     private System.Collections.IEnumerator LoadEventTitlesBundle()
     {
-        string path = Application.streamingAssetsPath + "/AssetBundles/" + Utility.GetPlatformName() + "/eventtitles";
+        string path = Application.streamingAssetsPath + "/AssetBundles/" + AssetBundles.Utility.GetPlatformName() + "/eventtitles";
         AssetBundleCreateRequest bundleRequest = AssetBundle.LoadFromFileAsync(path);
         yield return bundleRequest;
         this.eventTitlesBundle = bundleRequest.assetBundle;

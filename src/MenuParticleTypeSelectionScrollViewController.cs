@@ -24,8 +24,8 @@ public class MenuParticleTypeSelectionScrollViewController : MonoBehaviour
             go.transform.localPosition = Vector3.zero;
             go.transform.localScale = Vector3.one;
             particleTypeGOs.Add(go);
-            particleTypes.Add(go.GetComponentInChildren<Text>());
-            particleToggles.Add(go.GetComponentInChildren<Toggle>());
+            particleTypes.Add(go.GetComponentInChildren<Text>(true));
+            particleToggles.Add(go.GetComponentInChildren<Toggle>(true));
         }
     }
 

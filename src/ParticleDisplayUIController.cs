@@ -73,7 +73,6 @@ public class ParticleDisplayUIController : MonoBehaviour
     private StringBuilder sbFinalMomentumY = new StringBuilder(8, 8);
     private StringBuilder sbFinalMomentumZ = new StringBuilder(8, 8);
     private int sbSelector;
-    private static FieldInfo _sb_str_info = typeof(StringBuilder).GetField("_str", BindingFlags.NonPublic | BindingFlags.Instance);
 
     private int inhabitedDetectorIndex = -1;
     private float sqrMass;
@@ -232,7 +231,7 @@ public class ParticleDisplayUIController : MonoBehaviour
         sb[i++] = digit[t];
 
         sb.Length = i;
-        return _sb_str_info.GetValue(sb) as string;
+        return sb.ToString();
     }
 
     private string FloatToStringN1(float val, StringBuilder sb)//added n1 to name to distinguish from future functions, indicates format - 1 decimal point
@@ -298,6 +297,6 @@ public class ParticleDisplayUIController : MonoBehaviour
         sb[6] = '.';
         sb[7] = digit[t];
 
-        return _sb_str_info.GetValue(sb) as string;
+        return sb.ToString();
     }
 }

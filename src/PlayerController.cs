@@ -471,7 +471,6 @@ public class PlayerController : MonoBehaviour
         submitButtonDown = false;
         submitButtonUp = false;
 
-        bool mouseRotation = false;
         bool modifyViaControllerModeSwitch = false;
 
         // Controller
@@ -1096,10 +1095,10 @@ public class PlayerController : MonoBehaviour
 
         if (Input.GetKeyDown(KeyCode.M))
         {
-            mouseRotation = !mouseRotation;
+            skipMouseRotation = !skipMouseRotation;
         }
 
-        if (mouseRotation)
+        if (!skipMouseRotation)
         {
             if (Input.GetAxis("Mouse X") != 0f)
             {

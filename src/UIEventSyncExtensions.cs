@@ -1,5 +1,5 @@
 /*
- * Extension methods that set a slider value, toggle state or input field text without notifying
+ * Extension methods that set a slider value, toggle state, dropdown choice or input field text without notifying
  * listeners. Each one swaps in an empty event object around the assignment and puts the original
  * back afterwards.
  */
@@ -17,6 +17,7 @@ public static class UIEventSyncExtensions
     private static Slider.SliderEvent emptySliderEvent = new Slider.SliderEvent();
     private static Toggle.ToggleEvent emptyToggleEvent = new Toggle.ToggleEvent();
     private static InputField.OnChangeEvent emptyInputFieldEvent = new InputField.OnChangeEvent();
+    private static Dropdown.DropdownEvent emptyDropdownEvent = new Dropdown.DropdownEvent();
 
     /// <summary>
     /// Sets the value for sliders without firing broadcasting change events.
@@ -50,6 +51,17 @@ public static class UIEventSyncExtensions
         InputField.OnChangeEvent oldEvent = instance.onValueChanged;
         instance.onValueChanged = emptyInputFieldEvent;
         instance.text = value;
+        instance.onValueChanged = oldEvent;
+    }
+
+    /// <summary>
+    /// Sets the value for dropdowns without firing broadcasting change events.
+    /// </summary>
+    public static void SetValue(this Dropdown instance, int value)
+    {
+        Dropdown.DropdownEvent oldEvent = instance.onValueChanged;
+        instance.onValueChanged = emptyDropdownEvent;
+        instance.value = value;
         instance.onValueChanged = oldEvent;
     }
 }
