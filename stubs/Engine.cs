@@ -28,7 +28,7 @@ namespace UnityEngine
         internal static float frameTime = 1f / 60f;
         internal static int frameCount;
         internal static double time, unscaledTime, fixedTime, fixedAccumulator;
-        internal static float deltaTime, unscaledDeltaTime;
+        internal static float deltaTime;
         internal static bool inFixedUpdate, focused = true, quitRequested;
         internal static Scene activeScene = new Scene(-1, "");
 
@@ -71,7 +71,6 @@ namespace UnityEngine
         {
             frameCount++;
             Input.NextFrame();
-            unscaledDeltaTime = frameTime;
             deltaTime = frameTime * Time.timeScale;
             time += deltaTime;
             unscaledTime += frameTime;
@@ -176,7 +175,7 @@ namespace UnityEngine
             exceptions.Clear();
             frameCount = 0;
             time = unscaledTime = fixedTime = fixedAccumulator = 0;
-            deltaTime = unscaledDeltaTime = 0;
+            deltaTime = 0;
             Time.timeScale = 1f;
             focused = true;
             quitRequested = false;
@@ -493,14 +492,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in coroutines)
-            {
-                if (co.owner == owner) co.finished = true;
-            }
-        }
-
         internal static void QueueLoad(SceneLoadOperation op)
         {
             loads.Add(op);
@@ -638,7 +629,6 @@ namespace UnityEngine
     {
         public static float time => (float)Engine.time;
         public static float deltaTime => Engine.inFixedUpdate ? fixedDeltaTime : Engine.deltaTime;
-        public static float unscaledDeltaTime => Engine.unscaledDeltaTime;
         public static float unscaledTime => (float)Engine.unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
@@ -894,7 +884,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> calls = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         public override void RemoveAllListeners() => calls.Clear();
 
         public void Invoke()
@@ -910,7 +899,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         public override void RemoveAllListeners() => calls.Clear();
 
         public void Invoke(T0 arg0)

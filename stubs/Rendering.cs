@@ -139,9 +139,7 @@ namespace UnityEngine
 
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = (Vector3[])value.Clone(); }
         public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = (Vector3[])value.Clone(); }
-        public Color32[] colors32 { get => (Color32[])cols.Clone(); set => cols = (Color32[])value.Clone(); }
         public Vector2[] uv { get => (Vector2[])uvs[0].Clone(); set => uvs[0] = (Vector2[])value.Clone(); }
-        public int vertexCount => verts.Length;
         public Bounds bounds { get; set; }
 
         // All submeshes' triangles; setting makes one submesh and recalculates the bounds.
