@@ -67,7 +67,7 @@ static class Build
         return image;
     }
 
-    // A background image: a little behind the controls drawn over it (the gaze takes the nearest hit first).
+    // A background image, a little behind the controls drawn over it.
     public static Image Background(string name, Transform parent, float x, float y, float w, float h, Color color)
     {
         var image = Image(name, parent, x, y, w, h, color);

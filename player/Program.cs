@@ -86,10 +86,13 @@ public static class Player
                 Frames(1);
                 break;
             case "axis":
-                count = words.Length > 3 ? int.Parse(words[3]) : 1;
-                Input.heldAxes[words[1]] = float.Parse(words[2]);
+                int v = 2; // an axis name may hold spaces ("Mouse X"): the value is the first number after it
+                while (!float.TryParse(words[v], out _)) v++;
+                string axis = string.Join(" ", words, 1, v - 1);
+                count = words.Length > v + 1 ? int.Parse(words[v + 1]) : 1;
+                Input.heldAxes[axis] = float.Parse(words[v]);
                 Frames(count);
-                Input.heldAxes.Remove(words[1]);
+                Input.heldAxes.Remove(axis);
                 Frames(1);
                 break;
             case "button":
@@ -99,15 +102,15 @@ public static class Player
                 Input.heldButtons.Remove(words[1]);
                 Frames(1);
                 break;
-            case "aim":
-                Aim(words.Length == 4 ? new Vector3(float.Parse(words[1]), float.Parse(words[2]), float.Parse(words[3])) : Centre(Find(words[1])));
+            case "aim": // a path may hold spaces ("Dropdown List/Viewport/Content/Item 0: label")
+                Aim(float.TryParse(words[1], out _) ? new Vector3(float.Parse(words[1]), float.Parse(words[2]), float.Parse(words[3])) : Centre(Find(string.Join(" ", words.Skip(1)))));
                 break;
             case "focus":
                 Engine.focused = words[1] == "on";
                 OVRManager.SetInputFocus(Engine.focused);
                 break;
             case "show":
-                output.Write(Show(words.Length > 1 ? words[1] : null));
+                output.Write(Show(words.Length > 1 ? string.Join(" ", words.Skip(1)) : null));
                 break;
             case "quit":
                 Application.Quit();

@@ -51,7 +51,8 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        // Every enabled raycaster's hits, nearest first, then the higher depth (drawn on top) first.
+        // Every enabled raycaster's hits: within one raycaster the higher depth (drawn on top) first, then the
+        // nearest first.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
@@ -60,8 +61,8 @@ namespace UnityEngine.EventSystems
                 if (raycaster.isActiveAndEnabled) raycaster.Raycast(eventData, raycastResults);
             }
             raycastResults.Sort((a, b) =>
-                a.distance != b.distance ? a.distance.CompareTo(b.distance) :
-                a.depth != b.depth ? b.depth.CompareTo(a.depth) : a.index.CompareTo(b.index));
+                a.depth != b.depth && a.module == b.module ? b.depth.CompareTo(a.depth) :
+                a.distance != b.distance ? a.distance.CompareTo(b.distance) : a.index.CompareTo(b.index));
         }
     }
 
