@@ -105,6 +105,11 @@ public static class Player
             case "aim": // a path may hold spaces ("Dropdown List/Viewport/Content/Item 0: label")
                 Aim(float.TryParse(words[1], out _) ? new Vector3(float.Parse(words[1]), float.Parse(words[2]), float.Parse(words[3])) : Centre(Find(string.Join(" ", words.Skip(1)))));
                 break;
+            case "type": // text typed on the keyboard, into the input field clicked last
+                Input.typedText = line.Trim().Substring(5);
+                Frames(1);
+                Input.typedText = "";
+                break;
             case "focus":
                 Engine.focused = words[1] == "on";
                 OVRManager.SetInputFocus(Engine.focused);

@@ -650,9 +650,11 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> heldKeys = new HashSet<KeyCode>();
         internal static readonly HashSet<string> heldButtons = new HashSet<string>();
         internal static readonly Dictionary<string, float> heldAxes = new Dictionary<string, float>();
+        internal static string typedText = "";
         static HashSet<KeyCode> keys = new HashSet<KeyCode>(), lastKeys = new HashSet<KeyCode>();
         static HashSet<string> buttons = new HashSet<string>(), lastButtons = new HashSet<string>();
         static Dictionary<string, float> axes = new Dictionary<string, float>();
+        static string text = "";
 
         internal static void NextFrame()
         {
@@ -661,6 +663,7 @@ namespace UnityEngine
             lastButtons = buttons;
             buttons = new HashSet<string>(heldButtons);
             axes = new Dictionary<string, float>(heldAxes);
+            text = typedText;
         }
 
         internal static void Clear()
@@ -668,6 +671,7 @@ namespace UnityEngine
             heldKeys.Clear();
             heldButtons.Clear();
             heldAxes.Clear();
+            typedText = "";
             NextFrame();
             NextFrame();
         }
@@ -679,6 +683,7 @@ namespace UnityEngine
         public static bool GetButtonDown(string name) => buttons.Contains(name) && !lastButtons.Contains(name);
         public static bool GetButtonUp(string name) => !buttons.Contains(name) && lastButtons.Contains(name);
         public static float GetAxis(string name) => axes.TryGetValue(name, out float v) ? v : 0f;
+        public static string inputString => text;
     }
 
     public enum RuntimePlatform

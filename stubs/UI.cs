@@ -276,8 +276,11 @@ namespace UnityEngine.UI
         public float value { get => m_Value; set => m_Value = Mathf.Clamp01(value); }
     }
 
-    public class InputField : Selectable
+    // The field clicked last takes the keyboard's text (Input.inputString), a character at a time.
+    public class InputField : Selectable, IPointerClickHandler
     {
+        static InputField focused;
+
         [Serializable]
         public class OnChangeEvent : UnityEvent<string> { }
 
@@ -296,6 +299,17 @@ namespace UnityEngine.UI
                 m_Text = value;
                 m_OnValueChanged.Invoke(value);
             }
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (IsActive() && IsInteractable()) focused = this;
+        }
+
+        void Update()
+        {
+            if (focused != this) return;
+            foreach (char c in Input.inputString) text += c;
         }
     }
 

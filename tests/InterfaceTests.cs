@@ -43,7 +43,8 @@ public class InterfaceTests
         Transform head = Camera.main.transform;
         Assert.True(Menu.Enabled());
         Near(head.position + head.forward, Menu.transform.position);
-        Assert.True(Quaternion.Angle(head.rotation, Menu.transform.rotation) < 0.01f);
+        Near(head.forward, Menu.transform.forward);
+        Near(head.up, Menu.transform.up);
         s.Run("key Return");
         Assert.False(Menu.Enabled());
         s.Run("key Return");
@@ -249,9 +250,9 @@ public class InterfaceTests
         s.Run("key Space");
         Assert.Equal("AudioOn", icon.sprite.name);
 
-        // Typing a name into a student's field (the keyboard sets the field's text) shows it in the row.
+        // Typing a name into a student's field shows it in the row.
         s.Run("aim DiegeticMenu/Button_StudentMenu\nkey Space\naim DiegeticMenu/StudentControlMenu/Button_EditNames\nkey Space");
-        Session.Get<InputField>("DiegeticMenu/StudentNameEntryMenu/StudentEntry2/InputField_Name").text = "Alice";
+        s.Run("aim DiegeticMenu/StudentNameEntryMenu/StudentEntry2/InputField_Name\nkey Space\ntype Alice");
         Assert.Equal("Alice", Session.Get<Text>("DiegeticMenu/StudentNameEntryMenu/StudentEntry2/Name").text);
 
         var mesh = Session.Get<Renderer>("BelleIISimulation/BelleII/ActiveModels/Active_CDC/Mesh0");
@@ -270,7 +271,8 @@ public class InterfaceTests
             s.Run("frames 1");
         }
         Quaternion tilted = Quaternion.Euler(0f, 180f, 0f) * Quaternion.AngleAxis(30f, Vector3.right);
-        Assert.True(Quaternion.Angle(tilted, Menu.transform.rotation) < 0.01f);
+        Near(tilted * Vector3.forward, Menu.transform.forward, 1e-4f);
+        Near(tilted * Vector3.up, Menu.transform.up, 1e-4f);
         Near(new Vector3(1.23f, 1.46f, -2.34f) + tilted * Vector3.forward * 0.1f, Menu.transform.position, 1e-4f);
 
         s.Run("button XboxA\naxis XboxLeftJoystickX 0.5");
