@@ -181,7 +181,8 @@ public static class Player
         var system = t.GetComponent<ParticleSystem>();
         if (detailed && system != null)
         {
-            foreach (var p in Visible(system)) text.Append(' ', depth * 2 + 4).Append(t.TransformPoint(p.position)).Append('\n');
+            // A particle system draws with Unity's default scaling mode, Local: its own scale only, not its parents'.
+            foreach (var p in Visible(system)) text.Append(' ', depth * 2 + 4).Append(t.position + t.rotation * Vector3.Scale(t.localScale, p.position)).Append('\n');
         }
         foreach (Transform child in t)
         {

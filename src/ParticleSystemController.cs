@@ -210,6 +210,9 @@ public class ParticleSystemController : MonoBehaviour
         else if (particleType.Equals("neutron", StringComparison.Ordinal)) updateAction = UpdateNeutrons;
         else if (isOpticalPhoton) updateAction = UpdateOpticalPhotons;
         else updateAction = UpdateNeutrals;
+
+        // A reused system starts shown, as the new event's type toggles do.
+        SetDisplayState(true);
     }
 
     // ParticleSystem uses this method to retrieve data which. A measurementsYieldLimit value is used to split the processing of all the data on

@@ -258,7 +258,7 @@ public class ParticleSystemsManager : MonoBehaviour {
             }
 
             Vector3 newGazeTransformPosition = cameraTransform.position;
-            float distanceVector = (newGazeTransformPosition - (nearestParticlePosition + belleIITransform.position)).magnitude;
+            float distanceVector = (newGazeTransformPosition - (nearestParticlePosition * belleIIScale + belleIITransform.position)).magnitude;
             gazePointerManager.SetPosition(newGazeTransformPosition + (rayDirection * distanceVector), rayDirection, false);
             gazePointerManager.meshRendererMaterial.color = Color.yellow;
 

@@ -829,7 +829,7 @@ namespace UnityEngine.Events
                 var ps = m.GetParameters();
                 if (ps.Length == 0)
                 {
-                    if (!hasArgument && args.Length > 0) continue;
+                    if (args.Length > 0) continue;
                     m.Invoke(target, null);
                     return;
                 }
