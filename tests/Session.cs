@@ -51,6 +51,9 @@ sealed class Session : IDisposable
 
     public string Log => log.ToString();
 
+    // A binary file for events/ (before the viewer scene reads the folder).
+    public void Write(string name, byte[] bytes) => File.WriteAllBytes(Path.Combine(Root, "events", name), bytes);
+
     public static T Get<T>(string path) => Player.Find(path).GetComponent<T>();
 
     public void Dispose()
