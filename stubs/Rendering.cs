@@ -156,6 +156,7 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices) => verts = inVertices.ToArray();
         public void SetNormals(List<Vector3> inNormals) => norms = inNormals.ToArray();
         public Color32[] colors32 => (Color32[])cols.Clone();
+        public int vertexCount => verts.Length;
         public void SetColors(List<Color32> inColors) => cols = inColors.ToArray();
         public void SetUVs(int channel, Vector2[] uvs, int start, int length) => this.uvs[channel] = uvs.Skip(start).Take(length).ToArray();
 
