@@ -110,6 +110,14 @@ public static class Player
                 Frames(1);
                 Input.typedText = "";
                 break;
+            case "mocap": // the motion-capture client's pose of a rigid body: position, then rotation x y z w
+                float[] pose = words.Skip(2).Select(float.Parse).ToArray();
+                foreach (var body in Engine.FindComponents<DiegeticMenuRigidBodyController>().Where(b => b.rbName == words[1]).ToList())
+                {
+                    body.SetMenuTransformFromMocap(new Vector3(pose[0], pose[1], pose[2]), new Quaternion(pose[3], pose[4], pose[5], pose[6]));
+                }
+                Frames(1);
+                break;
             case "focus":
                 Engine.focused = words[1] == "on";
                 OVRManager.SetInputFocus(Engine.focused);

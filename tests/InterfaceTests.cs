@@ -264,12 +264,7 @@ public class InterfaceTests
         Assert.Equal(before, mesh.sharedMaterial.color);
 
         // The motion-capture client sends the menu board's pose every frame.
-        var mocap = Session.Get<DiegeticMenuRigidBodyController>("DiegeticMenu");
-        for (int i = 0; i < 2; i++)
-        {
-            mocap.SetMenuTransformFromMocap(new Vector3(1.234f, 1.456f, -2.341f), Quaternion.Euler(0f, 180f, 0f));
-            s.Run("frames 1");
-        }
+        s.Run("mocap DiegeticMenu 1.234 1.456 -2.341 0 1 0 0\nmocap DiegeticMenu 1.234 1.456 -2.341 0 1 0 0");
         Quaternion tilted = Quaternion.Euler(0f, 180f, 0f) * Quaternion.AngleAxis(30f, Vector3.right);
         Near(tilted * Vector3.forward, Menu.transform.forward, 1e-4f);
         Near(tilted * Vector3.up, Menu.transform.up, 1e-4f);
