@@ -511,6 +511,7 @@ public class EventManager : MonoBehaviour
                 theParticleData.kineticEnergyAboveThreshold = kineticEnergy > kineticEnergyThreshold;
 
                 charge = chargeByIndex[typeIndex];
+                isOpticalPhoton = isOpticalPhotonByIndex[typeIndex];
 
                 theMeasurement.spriteSize = 0.06f;
                 if (!isOpticalPhotonByIndex[typeIndex] && kineticEnergy < 2.5f)

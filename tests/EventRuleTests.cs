@@ -38,8 +38,11 @@ public class EventRuleTests
         var e = Parse(Events.Header
             + Events.Track(1, 0, "pi+", 139.57f, 1f, 300f, Vector3.right, Vector3.zero, 0f, 100f, "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC", "ECL.BarrelCrystal:ECL")
             + Events.Track(2, 0, "pi+", 139.57f, 1f, 300f, Vector3.up, Vector3.zero, 1f, 100f, "ECL.BarrelCrystal:ECL")
-            + Events.Track(3, 1, "pi+", 139.57f, 1f, 300f, Vector3.forward, Vector3.zero, 2f, 100f, "Belle2.Envelope", "CDC.SenseLayers:CDC"));
-        Assert.Equal(3, e.nParticlesInUse);
+            + Events.Track(3, 1, "pi+", 139.57f, 1f, 300f, Vector3.forward, Vector3.zero, 2f, 100f, "Belle2.Envelope", "CDC.SenseLayers:CDC")
+            + Events.Track(4, 3, "opticalphoton", 0f, 0f, 3e-6f, Vector3.back, Vector3.zero, 2f, 100f, "TOP.QBB", "TOP.moduleSensitive:TOP"));
+        Assert.Equal(4, e.nParticlesInUse);
+        // An optical photon keeps its size at every point (its kinetic energy is far below the small-sprite threshold).
+        Assert.All(e.particleMeasurements.Skip(9).Take(3), m => Assert.Equal(0.06f, m.spriteSize));
         Assert.Equal(new[] { (1, 0, 3), (2, 4, 5), (3, 6, 8) }, e.particles.Take(3).Select(p => (p.trackID, p.measurementsFirstIndex, p.measurementsLastIndex)));
         Assert.Equal(new[] { 0f, 0.1f, 0.2f, 0.3f }, e.particleMeasurements.Take(4).Select(m => (float)System.Math.Round(m.position.x, 4)));
         Assert.Equal(new[] { 2, 2, 5 }, e.particleMeasurements.Take(3).Select(m => m.detectorIndex));
