@@ -75,16 +75,16 @@ public class EventRuleTests
         using var s = new Session(("events.lis", "One, l.csv, l.root, l.png\nTwo, e.csv, e.root, e.png\n"), ("l.csv", EventTests.Long()), ("e.csv", EventTests.Long()));
         EventTests.Play(s);
         EventTests.Menu(s, "Main");
-        EventTests.Press(s, EventTests.Main + "Toggle_Loop");
+        s.Press(EventTests.Main + "Toggle_Loop");
         float end = TimeManager.instance.GetEndTime();
         for (int pass = 0; pass < 2; pass++)
         {
-            EventTests.Until(s, () => EventTests.Now > end);
+            EventTests.Until(s, () => Session.Now > end);
             float from = Time.time;
             Assert.Contains("\"Hits only\" RGBA(1.000, 1.000, 0.000, 1.000)", s.Run("show " + EventTests.Board));
-            EventTests.Until(s, () => EventTests.Now <= end);
+            EventTests.Until(s, () => Session.Now <= end);
             Assert.InRange(Time.time - from, 2.95f, 3.05f);
-            Assert.InRange(EventTests.Now, 0f, 0.02f);
+            Assert.InRange(Session.Now, 0f, 0.02f);
             Assert.Equal((0, EventState.Animating), (EventManager.instance.currentEventIndex, EventManager.instance.eventState));
         }
     }

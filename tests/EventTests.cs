@@ -56,18 +56,6 @@ public class EventTests
     // Opens the menu on the given page (Main, Particle...).
     internal static void Menu(Session s, string page) => s.Run("key Return\naim DiegeticMenu/Button_" + page + "Menu\nkey Space");
 
-    internal static void Press(Session s, string path) => Press(s, Player.Centre(Player.Find(path)));
-
-    internal static void Press(Session s, Vector3 at) => s.Run(FormattableString.Invariant($"aim {at.x} {at.y} {at.z}\nkey Space"));
-
-    // Presses a slider at a fraction of its length.
-    static void Slide(Session s, string path, float fraction)
-    {
-        var rect = (RectTransform)Player.Find(path).transform;
-        Press(s, rect.TransformPoint(new Vector3(rect.rect.x + fraction * rect.rect.width, 0f, 0f)));
-    }
-
-    internal static float Now => TimeManager.instance.GetCurrentTime();
 
     internal static ParticleSystem.Particle[] Shown(string path)
     {
@@ -213,7 +201,7 @@ public class EventTests
         for (int i = 0; i < 2; i++)
         {
             s.Run("seconds 0.5");
-            float t = Now;
+            float t = Session.Now;
             var shown = Positions(s.Run("show " + Systems));
             Assert.True(Near(shown, origin + new Vector3(0.1f + 0.2933f * (t - 0.2f), 0f, 0f)), "mu- at " + t);
             Assert.True(Near(shown, origin - new Vector3(0f, 0.2998f * t, 0f)), "gamma at " + t);
@@ -234,7 +222,7 @@ public class EventTests
             hits.Where(h => h.position.z > 1f).Select(h => h.position.ToString()));
 
         s.Run("seconds 3");
-        Assert.True(Now > TimeManager.instance.GetEndTime());
+        Assert.True(Session.Now > TimeManager.instance.GetEndTime());
         Assert.Empty(Positions(s.Run("show " + Systems)));
         Assert.Equal(8, Positions(s.Run("show " + Hits)).Count);
         Assert.All(Shown(Hits), h => Assert.Contains(h.startColor, new[] { new Color32(255, 50, 50, 255), new Color32(0, 210, 70, 255), (Color32)Color.yellow }));
@@ -255,12 +243,12 @@ public class EventTests
         Assert.Equal(paused.Substring(paused.IndexOf('\n')), s.Run("show " + Board + "/Time").Substring(paused.IndexOf('\n')));
         Menu(s, "Main");
         Assert.Contains("toggle on", s.Run("show " + Main + "Toggle_Pause"));
-        float t = Now;
-        Press(s, Main + "Toggle_Pause");
+        float t = Session.Now;
+        s.Press(Main + "Toggle_Pause");
         s.Run("seconds 1");
         Assert.Contains(Green, s.Run("show " + Board + "/Time"));
         Assert.Contains("toggle off", s.Run("show " + Main + "Toggle_Pause"));
-        Assert.InRange(Now - t, 1f, 1.1f);
+        Assert.InRange(Session.Now - t, 1f, 1.1f);
     }
 
     // Job 6: arrows scrub the time and change the fine speed; the timeline, fine and log sliders set them.
@@ -270,29 +258,29 @@ public class EventTests
         using var s = new Session(("events.lis", "Long, l.csv, l.root, l.png\n"), ("l.csv", Long(200f)));
         Play(s);
         Menu(s, "Main");
-        float t = Now;
+        float t = Session.Now;
         s.Run("key RightArrow 20");
-        Assert.InRange(Now - t, 20 * 0.096f + 0.3f, 20 * 0.096f + 0.4f); // a key gives 0.8 squared
+        Assert.InRange(Session.Now - t, 20 * 0.096f + 0.3f, 20 * 0.096f + 0.4f); // a key gives 0.8 squared
         s.Run("key LeftArrow 20");
-        Assert.InRange(Now - t, 0.6f, 0.75f);
+        Assert.InRange(Session.Now - t, 0.6f, 0.75f);
         s.Run("key UpArrow 5");
         float fine = TimeManager.instance.GetFinePlaybackSpeed();
         Assert.InRange(fine, 1.25f, 1.33f);
         Assert.Contains($"slider {fine:G4} [0..2]", s.Run("show " + Main + "Slider_SpeedFine"));
 
-        Slide(s, Main + "Slider_Timeline", 0.25f);
+        s.Slide(Main + "Slider_Timeline", 0.25f);
         float end = TimeManager.instance.GetEndTime();
-        Assert.InRange(Now, 0.25f * end, 0.25f * end + 0.05f);
-        Assert.Contains($"\"{Now:N3} ns\"", s.Run("show " + Main + "CurrentTime"));
-        Slide(s, Main + "Slider_SpeedFine", 0.25f);
-        Slide(s, Main + "Slider_SpeedLog", 0.75f);
+        Assert.InRange(Session.Now, 0.25f * end, 0.25f * end + 0.05f);
+        Assert.Contains($"\"{Session.Now:N3} ns\"", s.Run("show " + Main + "CurrentTime"));
+        s.Slide(Main + "Slider_SpeedFine", 0.25f);
+        s.Slide(Main + "Slider_SpeedLog", 0.75f);
         Assert.Equal(5f, TimeManager.instance.GetPlaybackSpeed(), 3);
         string menu = s.Run("show DiegeticMenu/MainMenu");
         Assert.Contains("slider 0.5 [0..2]", menu);
         Assert.Contains("slider 1 [-2..2]", menu);
-        t = Now;
+        t = Session.Now;
         s.Run("seconds 0.5");
-        Assert.InRange(Now - t, 2.45f, 2.55f);
+        Assert.InRange(Session.Now - t, 2.45f, 2.55f);
     }
 
     // Job 7: loop on wraps the time between loop start and end set by their buttons; loop off (cycle) reads and
@@ -304,13 +292,13 @@ public class EventTests
             ("e.csv", Events.Header + Events.Track(7, 0, "e-", 0.511f, -1f, 100f, Z, Vector3.zero, 0f, 100f, "CDC.SenseLayers:CDC")));
         Play(s);
         Menu(s, "Main");
-        Press(s, Main + "Toggle_Loop");
+        s.Press(Main + "Toggle_Loop");
         s.Run("seconds 0.5");
-        Press(s, Main + "Button_LoopStartNow");
+        s.Press(Main + "Button_LoopStartNow");
         float start = TimeManager.instance.GetLoopStartTime();
-        Assert.InRange(Now - start, 0f, 0.05f);
+        Assert.InRange(Session.Now - start, 0f, 0.05f);
         s.Run("seconds 1");
-        Press(s, Main + "Button_LoopEndNow");
+        s.Press(Main + "Button_LoopEndNow");
         float end = TimeManager.instance.GetLoopEndTime();
         Assert.InRange(end - start, 1f, 1.1f);
         Assert.Contains($"\"{start:###.###}\"", s.Run("show " + Main + "StartLoopTime"));
@@ -318,16 +306,16 @@ public class EventTests
         Assert.True(Session.Get<Toggle>(Particles + "Toggle_EventLoop").isOn);
         Assert.False(Session.Get<Toggle>(Particles + "Toggle_EventCycle").isOn);
         int wraps = 0;
-        for (float last = Now; wraps < 2 && Time.time < 40f; last = Now)
+        for (float last = Session.Now; wraps < 2 && Time.time < 40f; last = Session.Now)
         {
             s.Run("frames 1");
-            Assert.InRange(Now, start, end + 0.02f);
-            wraps += Now < last ? 1 : 0;
+            Assert.InRange(Session.Now, start, end + 0.02f);
+            wraps += Session.Now < last ? 1 : 0;
         }
         Assert.Equal(2, wraps);
 
         s.Run("aim DiegeticMenu/Button_ParticleMenu\nkey Space");
-        Press(s, Particles + "Toggle_EventCycle");
+        s.Press(Particles + "Toggle_EventCycle");
         Assert.False(Session.Get<Toggle>(Main + "Toggle_Loop").isOn);
         Assert.Contains("toggle on", s.Run("show " + Particles + "Toggle_EventCycle"));
         Assert.Contains("toggle off", s.Run("show " + Particles + "Toggle_EventLoop"));
@@ -346,15 +334,15 @@ public class EventTests
             ("e.csv", Events.Header + Events.Track(7, 0, "e-", 0.511f, -1f, 100f, Z, Vector3.zero, 0f, 100f, "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC")));
         Play(s);
         Menu(s, "Particle");
-        Press(s, Particles + "Dropdown_Events");
-        Press(s, Particles + "Dropdown_Events/Dropdown List/Viewport/Content/Item 1: Two");
+        s.Press(Particles + "Dropdown_Events");
+        s.Press(Particles + "Dropdown_Events/Dropdown List/Viewport/Content/Item 1: Two");
         Assert.Contains("dropdown 1 of [One, Two]", s.Run("show " + Particles + "Dropdown_Events"));
-        Press(s, Particles + "Button_LoadEvent");
+        s.Press(Particles + "Button_LoadEvent");
         Until(s, () => EventManager.instance.currentEventIndex == 1 && EventManager.instance.eventState == EventState.Animating);
         s.Run("seconds 0.5");
         Assert.Equal(new[] { "e-" }, EventManager.instance.typeByIndex);
         Assert.Contains("\"e-\"", s.Run("show " + Particles + "ParticleTypeList"));
         var shown = Positions(s.Run("show " + Systems));
-        Assert.True(Near(shown, new Vector3(0f, 1.5f, 0.2998f * Now)), "e- at " + Now);
+        Assert.True(Near(shown, new Vector3(0f, 1.5f, 0.2998f * Session.Now)), "e- at " + Session.Now);
     }
 }

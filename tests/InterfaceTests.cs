@@ -21,14 +21,6 @@ public class InterfaceTests
 
     static string At(Vector3 p) => string.Format(CultureInfo.InvariantCulture, "aim {0:R} {1:R} {2:R}", p.x, p.y, p.z);
 
-    // The aim at a point of a control's rectangle: (0, 0) its centre, (1, 1) its top-right corner.
-    static string AimAt(string path, float u, float v = 0f)
-    {
-        var rt = (RectTransform)Player.Find(path).transform;
-        Rect r = rt.rect;
-        return At(rt.TransformPoint(new Vector3(r.center.x + u * r.width / 2f, r.center.y + v * r.height / 2f, 0f)));
-    }
-
     static float Yaw() => Camera.main.transform.eulerAngles.y;
 
     // Degrees turned from one heading to another, in -180..180.
@@ -95,7 +87,7 @@ public class InterfaceTests
         s.Run("key Space");
         Assert.True(Session.Get<Toggle>("DiegeticMenu/MainMenu/Toggle_Loop").isOn);
 
-        s.Run(AimAt("DiegeticMenu/MainMenu/Slider_LoopStart", -0.5f) + "\nkey Space");
+        s.Press("DiegeticMenu/MainMenu/Slider_LoopStart", -0.5f);
         Assert.Equal(25f, Session.Get<Slider>("DiegeticMenu/MainMenu/Slider_LoopStart").value, 1);
 
         s.Run("key Alpha3\naim DiegeticMenu/ParticleMenu/Dropdown_Events\nkey Space");
@@ -218,7 +210,7 @@ public class InterfaceTests
         using var s = new Session();
         s.Run("seconds 12\nkey Return\nkey Alpha0\naim DiegeticMenu/MainMenu/Toggle_Audio\nkey Space");
         Assert.True(AudioListener.pause);
-        s.Run(AimAt("DiegeticMenu/MainMenu/Slider_Volume", 0.5f) + "\nkey Space");
+        s.Press("DiegeticMenu/MainMenu/Slider_Volume", 0.5f);
         Assert.Equal(0.75f, AudioListener.volume, 2);
 
         s.Run("focus off\nfocus on\nseconds 1");
@@ -239,9 +231,9 @@ public class InterfaceTests
     {
         using var s = new Session();
         s.Run("seconds 12\nkey Return\nkey Alpha0");
-        s.Run(AimAt("DiegeticMenu/MainMenu/Slider_SpeedFine", 0.5f) + "\nkey Space");
+        s.Press("DiegeticMenu/MainMenu/Slider_SpeedFine", 0.5f);
         Assert.Equal("1.50 x", Session.Get<Text>("DiegeticMenu/MainMenu/Slider_SpeedFineValue").text);
-        s.Run(AimAt("DiegeticMenu/MainMenu/Slider_LoopEnd", -0.5f) + "\nkey Space");
+        s.Press("DiegeticMenu/MainMenu/Slider_LoopEnd", -0.5f);
         Assert.Equal("25.0 ns", Session.Get<Text>("DiegeticMenu/MainMenu/Slider_LoopEndValue").text);
 
         var icon = Session.Get<Image>("DiegeticMenu/MainMenu/Toggle_Audio/Icon");
@@ -298,7 +290,7 @@ public class InterfaceTests
         float[,] points = { { 0.97f, 0f, 1f }, { -0.97f, 0f, 1f }, { 0f, 0.9f, 1f }, { 0f, -0.9f, 1f }, { 1.05f, 0f, 0f }, { -1.05f, 0f, 0f }, { 0f, 1.15f, 0f }, { 0f, -1.15f, 0f } };
         for (int i = 0; i < points.GetLength(0); i++)
         {
-            s.Run(AimAt(button, points[i, 0], points[i, 1]) + "\nkey Space");
+            s.Press(button, points[i, 0], points[i, 1]);
             Assert.Equal(points[i, 2] == 1f ? "TransformMenu" : "DetectorMenu", Shown());
             s.Run("key Alpha2");
         }

@@ -27,49 +27,49 @@ public class ModelTests
         Viewer.At(s, 1.5f);
         Assert.Equal(0f, Material("Active_PXD").GetFloat("_Emission"));
         Assert.Equal(0.3f, Material("Active_CDC").GetFloat("_Emission"));
-        Viewer.Press(s, Viewer.Panel(1).transform.Find("Button_Close"));
+        s.Press(Viewer.Panel(1).transform.Find("Button_Close"));
         Assert.Equal(0f, Material("Active_CDC").GetFloat("_Emission"));
 
         s.Run("key Return");
-        Viewer.Press(s, Menu + "ActiveModelUISection/Active_CDC/Toggle");
+        s.Press(Menu + "ActiveModelUISection/Active_CDC/Toggle");
         Assert.DoesNotContain("Active_CDC @", s.Run("show " + Model + "ActiveModels"));
-        Viewer.Press(s, Menu + "ActiveModelUISection/Active_CDC/Toggle");
+        s.Press(Menu + "ActiveModelUISection/Active_CDC/Toggle");
         Assert.True(Section("Active_CDC").activeSelf);
 
         Material pxd = Material("Active_PXD");
         Assert.Equal((1f, BlendMode.One, BlendMode.Zero), (pxd.color.a, (BlendMode)pxd.GetInt("_SrcBlend"), (BlendMode)pxd.GetInt("_DstBlend")));
-        Viewer.Slide(s, Menu + "ActiveModelUISection/Active_PXD/Slider", 0.5f);
+        s.Slide(Menu + "ActiveModelUISection/Active_PXD/Slider", 0.5f);
         Assert.Equal((0.5f, BlendMode.SrcAlpha, BlendMode.OneMinusSrcAlpha), ((float)System.Math.Round(pxd.color.a, 3), (BlendMode)pxd.GetInt("_SrcBlend"), (BlendMode)pxd.GetInt("_DstBlend")));
 
-        Viewer.Slide(s, Menu + "Slider_PassiveModel", 0.25f);
+        s.Slide(Menu + "Slider_PassiveModel", 0.25f);
         Assert.All(ViewerScene.PassiveSections.Cast<string>().Where((n, i) => i % 2 == 0), n => Assert.Equal(0.25f, Material(n).color.a, 3));
-        Viewer.Press(s, Menu + "Toggle_ActiveModel");
+        s.Press(Menu + "Toggle_ActiveModel");
         Assert.Empty(Shown("ActiveModels"));
-        Viewer.Press(s, Menu + "Toggle_ActiveModel");
+        s.Press(Menu + "Toggle_ActiveModel");
         Assert.Equal(11, Shown("ActiveModels").Length);
-        Viewer.Press(s, Menu + "ActiveModelUISection/Active_ECL/Button_HideAllButThis");
+        s.Press(Menu + "ActiveModelUISection/Active_ECL/Button_HideAllButThis");
         Assert.Equal(new[] { "Active_ECL" }, Shown("ActiveModels"));
         Assert.Empty(Shown("PassiveModels"));
 
-        Viewer.Press(s, Menu + "Button_Presets");
+        s.Press(Menu + "Button_Presets");
         Assert.Contains("PresetsModelUISection", s.Run("show DiegeticMenu"));
         Assert.DoesNotContain("ActiveModelUISection", s.Run("show DiegeticMenu"));
-        Viewer.Press(s, Menu + "PresetsModelUISection/Button_StorePreset1");
-        Viewer.Press(s, Menu + "Button_ActiveModels");
-        Viewer.Press(s, Menu + "Toggle_ActiveModel");
-        Viewer.Press(s, Menu + "Toggle_ActiveModel");
-        Viewer.Slide(s, Menu + "Slider_ActiveModel", 0.9f);
-        Viewer.Press(s, Menu + "Button_PassiveModels");
+        s.Press(Menu + "PresetsModelUISection/Button_StorePreset1");
+        s.Press(Menu + "Button_ActiveModels");
+        s.Press(Menu + "Toggle_ActiveModel");
+        s.Press(Menu + "Toggle_ActiveModel");
+        s.Slide(Menu + "Slider_ActiveModel", 0.9f);
+        s.Press(Menu + "Button_PassiveModels");
         Assert.DoesNotContain("ActiveModelUISection", s.Run("show DiegeticMenu"));
-        Viewer.Press(s, Menu + "Toggle_PassiveModel");
-        Viewer.Press(s, Menu + "Toggle_PassiveModel");
-        Viewer.Slide(s, Menu + "Slider_PassiveModel", 0.75f);
+        s.Press(Menu + "Toggle_PassiveModel");
+        s.Press(Menu + "Toggle_PassiveModel");
+        s.Slide(Menu + "Slider_PassiveModel", 0.75f);
         Assert.Equal(0.9f, Material("Active_ECL").color.a, 2);
         Assert.Equal(11, Shown("ActiveModels").Length);
         Assert.Equal(9, Shown("PassiveModels").Length);
 
-        Viewer.Press(s, Menu + "Button_Presets");
-        Viewer.Press(s, Menu + "PresetsModelUISection/PresetsLoadUISection/Button_LoadPreset1");
+        s.Press(Menu + "Button_Presets");
+        s.Press(Menu + "PresetsModelUISection/PresetsLoadUISection/Button_LoadPreset1");
         Assert.Equal(new[] { "Active_ECL" }, Shown("ActiveModels"));
         Assert.Empty(Shown("PassiveModels"));
         Assert.Equal("0.3 0.5 0.25 0.25", string.Join(" ", new[] { "Active_ECL", "Active_PXD", "Passive_CDC", "Passive_IR" }.Select(n => Slider(n).ToString("0.###"))));
@@ -86,27 +86,27 @@ public class ModelTests
         Transform model = SimulationTransformManager.instance.GetBelleIITransform();
         string Shown() => string.Join(" ", new[] { "XTranslation", "YTranslation", "ZTranslation", "ScaleAbsolute", "ScaleRelative" }.Select(n => Viewer.Text(menu + n)));
         s.Run("key Return\nkey Alpha1");
-        foreach (string button in new[] { "Button_Up", "Button_Right", "Button_Forward", "Button_Down1cm" }) Viewer.Press(s, menu + button);
+        foreach (string button in new[] { "Button_Up", "Button_Right", "Button_Forward", "Button_Down1cm" }) s.Press(menu + button);
         Assert.Equal(new Vector3(0.1f, 1.59f, 0.1f), model.localPosition, new Approx());
         Assert.Equal(string.Format("{0} {1} {2} 1 1", model.localPosition.x, model.localPosition.y, model.localPosition.z), Shown());
         Player.Aim(Player.Centre(Player.Find(menu + "Button_RelativeAway")));
         Vector3 before = model.position, forward = Camera.main.transform.forward;
         s.Run("key Space");
         Assert.Equal(0.1f * new Vector3(forward.x, 0f, forward.z).normalized, model.position - before, new Approx());
-        Viewer.Slide(s, menu + "Slider_TranslationX", 0.75f);
+        s.Slide(menu + "Slider_TranslationX", 0.75f);
         Assert.Equal(5f, model.localPosition.x, 3);
         Assert.Equal(model.localPosition.x.ToString(), Viewer.Text(menu + "XTranslation"));
-        Viewer.Press(s, menu + "Button_ResetTransform");
+        s.Press(menu + "Button_ResetTransform");
         Assert.Equal("0 1.5 0 1 1", Shown());
 
         s.Run("key RightBracket 60");
         Assert.Equal(1f, model.localScale.x);
-        Viewer.Press(s, menu + "Toggle_Zoom");
+        s.Press(menu + "Toggle_Zoom");
         s.Run("key RightBracket 60");
         Assert.Equal("0 1.5 0 1.48 1.48", Shown());
         s.Run("key LeftBracket 30");
         Assert.Equal(1.24f, model.localScale.x, 3);
-        Viewer.Slide(s, menu + "Slider_ScaleAbsolute", 0.5f);
+        s.Slide(menu + "Slider_ScaleAbsolute", 0.5f);
         Assert.Equal("0 1.5 0 7.071 7.071", Shown());
 
         // At 7.07 times: the muon and its hits as the text view draws them, its path line's quads, the rings and the cursor.
@@ -132,7 +132,7 @@ public class ModelTests
         // Scaling about the user keeps the user's place in the model.
         Vector3 place = model.InverseTransformPoint(Viewer.Head);
         s.Run("key Return");
-        Viewer.Slide(s, menu + "Slider_ScaleRelative", 0.75f);
+        s.Slide(menu + "Slider_ScaleRelative", 0.75f);
         Assert.Equal(18.8f, model.localScale.x, 1);
         Assert.Equal(place, model.InverseTransformPoint(Viewer.Head), new Approx(0.001f));
         Assert.Equal(string.Format("{0} {1} {2} {3:##.###} {3:##.###}", model.localPosition.x, model.localPosition.y, model.localPosition.z, model.localScale.x), Shown());

@@ -61,13 +61,11 @@ static class Viewer
         return session;
     }
 
-    public static float Now => TimeManager.instance.GetCurrentTime();
-
     // Scrubs with the arrow keys from the event's start to the first step at or past `ns`.
     public static void At(Session s, float ns)
     {
         s.Run("key LeftArrow 60");
-        while (Now < ns - 0.001f) s.Run("key RightArrow");
+        while (Session.Now < ns - 0.001f) s.Run("key RightArrow");
     }
 
     public static int Index(int trackID) => EventManager.instance.particles.FindIndex(0, EventManager.instance.nParticlesInUse, p => p.trackID == trackID);
@@ -98,22 +96,6 @@ static class Viewer
     }
 
     public static ParticleDisplayUIController Panel(int trackID) => Engine.FindComponents<ParticleDisplayUIController>().FirstOrDefault(p => p.particleUIText_IDValue.text == "#" + trackID);
-
-    public static void Press(Session s, Component control)
-    {
-        Player.Aim(Player.Centre(control.gameObject));
-        s.Run("key Space");
-    }
-
-    public static void Press(Session s, string path) => Press(s, Player.Find(path).transform);
-
-    // Aims at a slider `fraction` of the way from its left end and presses Space.
-    public static void Slide(Session s, string path, float fraction)
-    {
-        var rect = (RectTransform)Player.Find(path).transform;
-        Player.Aim(rect.TransformPoint(new Vector3(rect.rect.x + fraction * rect.rect.width, 0f, 0f)));
-        s.Run("key Space");
-    }
 
     public static string Text(string path) => Player.Find(path).GetComponent<TMP_Text>().text;
 }
@@ -156,16 +138,16 @@ public class ParticleTests
         Assert.Equal(alive + dead, DrawnCount());
 
         float size = Viewer.Drawn(Viewer.Controller(Type("mu-")))[0].startSize;
-        Viewer.Slide(s, Menu + "Slider_ParticleSize", 0.5f);
+        s.Slide(Menu + "Slider_ParticleSize", 0.5f);
         Assert.Equal(2.125f * size, Viewer.Drawn(Viewer.Controller(Type("mu-")))[0].startSize, 4);
 
         Assert.Equal(3, Viewer.Drawn(Viewer.Controller(Type("gamma"))).Length);
-        Viewer.Press(s, TypeToggle("gamma"));
+        s.Press(TypeToggle("gamma"));
         Assert.Contains("| particles 0 | renderer off", s.Run("show " + Systems));
         Assert.Empty(Viewer.Drawn(Viewer.Controller(Type("gamma"))));
         Assert.Equal(new byte[] { 0 }, Lines()[Colour("gamma")].Distinct());
         Assert.Equal(new byte[] { 0x4D }, Lines()[Colour("mu-")].Distinct());
-        Viewer.Press(s, TypeToggle("gamma"));
+        s.Press(TypeToggle("gamma"));
         Assert.Equal(3, Viewer.Drawn(Viewer.Controller(Type("gamma"))).Length);
         Assert.Equal(new byte[] { 0x4D }, Lines()[Colour("gamma")].Distinct());
 
@@ -175,15 +157,15 @@ public class ParticleTests
         Assert.False(Player.Find(Menu + "Toggle_DetectorHits").GetComponent<Toggle>().isOn);
         s.Run("key Y");
         Assert.True(Player.Find(hits).GetComponent<Renderer>().enabled);
-        Viewer.Press(s, Menu + "Toggle_DetectorHits");
+        s.Press(Menu + "Toggle_DetectorHits");
         Assert.False(Player.Find(hits).GetComponent<Renderer>().enabled);
-        Viewer.Press(s, Menu + "Toggle_DetectorHits");
+        s.Press(Menu + "Toggle_DetectorHits");
         Assert.True(Player.Find(hits).GetComponent<Renderer>().enabled);
 
         // Hidden before the next event, shown again by its fresh list.
-        Viewer.Press(s, TypeToggle("mu-"));
-        Viewer.Press(s, Menu + "Button_LoadEvent");
-        Viewer.Press(s, TypeToggle("gamma"));
+        s.Press(TypeToggle("mu-"));
+        s.Press(Menu + "Button_LoadEvent");
+        s.Press(TypeToggle("gamma"));
         s.Run("key X\nframes 10\nkey X");
         Viewer.At(s, 3.4f);
         Assert.True(TypeToggle("gamma").isOn && TypeToggle("mu-").isOn);
@@ -214,14 +196,14 @@ public class ParticleTests
         Viewer.At(s, 2.3f); // the muon is past 600 mm, with 70% of its momentum left
         Assert.Equal("707.9,700.0,0.0,0.0", Values(1));
 
-        Viewer.Press(s, panel.transform.Find("Button_Close"));
+        s.Press(panel.transform.Find("Button_Close"));
         Assert.DoesNotContain("SelectionRing", s.Run("show " + Systems));
         Assert.Null(Viewer.Panel(1));
         Viewer.Pick(s, 1);
         Viewer.Pick(s, 2);
         Assert.Equal(2, Engine.FindComponents<ParticleDisplayUIController>().Count());
         s.Run("key Return\nkey Alpha3");
-        Viewer.Press(s, Menu + "Button_DeselectAll");
+        s.Press(Menu + "Button_DeselectAll");
         Assert.Empty(Engine.FindComponents<ParticleDisplayUIController>());
         Assert.DoesNotContain("SelectionRing", s.Run("show " + Systems));
     }
@@ -235,26 +217,26 @@ public class ParticleTests
         Viewer.At(s, 2.3f);
         int all = DrawnCount();
         Viewer.Pick(s, 1);
-        Viewer.Press(s, Viewer.Panel(1).focusButton);
+        s.Press(Viewer.Panel(1).focusButton);
         Assert.Equal("Unfocus", Viewer.Panel(1).focusText.text);
         // the muon, its child 3 and the secondary -12 (secondaries are not hidden); not 2, 5 or 6
         Assert.Equal(new[] { Viewer.WorldOf(-12), Viewer.WorldOf(3), Viewer.WorldOf(1) }.Select(p => p.ToString()), Drawn(s.Run("show " + Systems)));
         Viewer.At(s, -1.9f);
         Assert.Equal(new[] { Viewer.WorldOf(-6), Viewer.WorldOf(-7) }.Select(p => p.ToString()), Drawn(s.Run("show " + Systems)));
         Viewer.At(s, 2.3f);
-        Viewer.Press(s, Viewer.Panel(1).focusButton);
+        s.Press(Viewer.Panel(1).focusButton);
         Assert.Equal(all, DrawnCount());
 
-        Viewer.Press(s, Viewer.Panel(1).focusButton);
+        s.Press(Viewer.Panel(1).focusButton);
         Assert.Equal(3, DrawnCount());
         s.Run("key Return\nkey Alpha3");
-        Viewer.Press(s, Menu + "Button_Unfocus");
+        s.Press(Menu + "Button_Unfocus");
         Assert.Equal(all, DrawnCount());
 
         s.Run("key Return");
         Viewer.Pick(s, -12);
         Assert.False(Viewer.Panel(-12).focusButton.enabled);
-        Viewer.Press(s, Viewer.Panel(-12).focusButton);
+        s.Press(Viewer.Panel(-12).focusButton);
         Assert.False(ParticleSystemsManager.instance.IsFocused());
         Assert.Equal(all, DrawnCount());
     }
@@ -269,7 +251,7 @@ public class ParticleTests
         using var s = Viewer.Open(Viewer.Family);
         Viewer.At(s, 2.3f);
         Viewer.Pick(s, 3);
-        Viewer.Press(s, Viewer.Panel(3).focusButton);
+        s.Press(Viewer.Panel(3).focusButton);
         Assert.Equal(new[] { 2, 5, 6, 8, 9 }, new[] { -12, -7, -6, 1, 2, 3, 4, 5, 6, 7, 8, 9 }.Where(id => (Data(id).isHidden & 1) != 0));
     }
 
@@ -313,8 +295,8 @@ public class ParticleTests
     static void Save(Session s, int trackID)
     {
         Viewer.Pick(s, trackID);
-        Viewer.Press(s, Viewer.Panel(trackID).saveButton);
-        Viewer.Press(s, Viewer.Panel(trackID).transform.Find("Button_Close"));
+        s.Press(Viewer.Panel(trackID).saveButton);
+        s.Press(Viewer.Panel(trackID).transform.Find("Button_Close"));
     }
 
     // Job 14: Save adds a row; saving again updates its current values; the include toggle shows the =Sum row; Remove takes a
@@ -336,7 +318,7 @@ public class ParticleTests
         Assert.Equal("812.1 616.0 499.9", Energies(row)); // 75% in the sixth step
         Assert.Equal("1.920", row.particleTimeSavedValue.text);
 
-        Viewer.Press(s, row.canvasToggle);
+        s.Press(row.canvasToggle);
         s.Run("frames 1");
         Assert.True(row.checkmark.enabled);
         Assert.Equal(Energies(row) + " " + row.chargeValue.text, Energies(Sum()) + " " + Sum().chargeValue.text);
@@ -344,7 +326,7 @@ public class ParticleTests
         Assert.Equal(new[] { -0.65f, -0.9f }, Rows().Select(r => (float)Math.Round(r.transform.localPosition.y, 3)));
 
         Save(s, 2);
-        Viewer.Press(s, row.removeButton);
+        s.Press(row.removeButton);
         s.Run("frames 1");
         Assert.Equal(new[] { "2" }, Rows().Select(r => r.particleIDValue.text));
         Assert.Equal(-0.65f, Rows()[0].transform.localPosition.y, 3);
@@ -353,12 +335,12 @@ public class ParticleTests
         Assert.Equal(16, Rows().Length);
         Viewer.Pick(s, 1);
         Assert.False(Viewer.Panel(1).saveButton.enabled);
-        Viewer.Press(s, Viewer.Panel(1).saveButton);
+        s.Press(Viewer.Panel(1).saveButton);
         Assert.Equal(16, Rows().Length);
         Assert.Null(Row(1));
 
         s.Run("key Return\nkey Alpha3");
-        Viewer.Press(s, Menu + "Button_LoadEvent");
+        s.Press(Menu + "Button_LoadEvent");
         s.Run("key X\nframes 10");
         Assert.Empty(Rows());
         Assert.DoesNotContain("SavedParticleDataRow", s.Run("show Environment/SavedParticleDataWall"));
@@ -373,9 +355,9 @@ public class ParticleTests
         foreach (int id in new[] { 1, 2, 3 })
         {
             Save(s, id);
-            Viewer.Press(s, Row(id).canvasToggle);
+            s.Press(Row(id).canvasToggle);
         }
-        Viewer.Press(s, Row(2).removeButton);
+        s.Press(Row(2).removeButton);
         s.Run("frames 1");
         float[] Values(SavedParticleDataDisplayController r) => new[] { r.chargeValue, r.initialMomentumValue, r.currentMomentumValue, r.finalMomentumValue }
             .SelectMany(t => t.text.Split(',')).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();

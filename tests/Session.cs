@@ -51,6 +51,22 @@ sealed class Session : IDisposable
 
     public string Log => log.ToString();
 
+    // Aims at a control, at a point of its rectangle ((0, 0) its centre, (1, 1) its top-right corner), and presses Space.
+    public void Press(Component control, float u = 0f, float v = 0f)
+    {
+        var rect = (RectTransform)control.transform;
+        Rect r = rect.rect;
+        Player.Aim(rect.TransformPoint(new Vector3(r.center.x + u * r.width / 2f, r.center.y + v * r.height / 2f, 0f)));
+        Run("key Space");
+    }
+
+    public void Press(string path, float u = 0f, float v = 0f) => Press(Player.Find(path).transform, u, v);
+
+    // Presses a slider `fraction` of the way from its left end.
+    public void Slide(string path, float fraction) => Press(path, 2f * fraction - 1f);
+
+    public static float Now => TimeManager.instance.GetCurrentTime();
+
     // A binary file for events/ (before the viewer scene reads the folder).
     public void Write(string name, byte[] bytes) => File.WriteAllBytes(Path.Combine(Root, "events", name), bytes);
 
