@@ -134,13 +134,13 @@ namespace UnityEngine.Networking
             return new UnityWebRequestAsyncOperation(this);
         }
 
-        // Main thread: once a later frame has come and the fetch has ended, sets the result and
-        // feeds the body to the handler.
+        // Main thread: once a later frame has come, waits for the fetch to end (up to 10 s, as a real
+        // frame's time would let a local read or a nearby server answer), sets the result and feeds the body to the handler.
         internal bool Poll()
         {
             if (done)
                 return true;
-            if (fetch == null || disposed || Time.frameCount == sentFrame || !fetch.IsCompleted)
+            if (fetch == null || disposed || Time.frameCount == sentFrame || !fetch.Wait(TimeSpan.FromSeconds(10)))
                 return false;
             done = true;
             Response r = fetch.Result;
