@@ -126,8 +126,7 @@ public class SimulationTransformManager : MonoBehaviour {
 	}
 
 	public void TransformBelleIIRelative_LeftFromUser(float amount) {
-		Vector3 forward = UserForward();
-		TranslateRelative(new Vector3(-forward.z, 0f, forward.x) * amount);
+		TransformBelleIIRelative_RightFromUser(-amount);
 	}
 
 	// Scale

@@ -818,17 +818,11 @@ namespace UnityEngine.Events
         {
             if (target == null) return;
             object[] args = hasArgument ? new[] { Argument() } : dynamicArguments;
+            // The overload taking the argument; else the one without parameters.
             foreach (var m in target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public))
             {
-                if (m.Name != methodName) continue;
                 var ps = m.GetParameters();
-                if (ps.Length == 0)
-                {
-                    if (args.Length > 0) continue;
-                    m.Invoke(target, null);
-                    return;
-                }
-                if (ps.Length == args.Length && (args[0] == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(args[0])))
+                if (m.Name == methodName && ps.Length == 1 && args.Length == 1 && (args[0] == null ? !ps[0].ParameterType.IsValueType : ps[0].ParameterType.IsInstanceOfType(args[0])))
                 {
                     m.Invoke(target, args);
                     return;
