@@ -118,7 +118,8 @@ public static class Player
                 }
                 Frames(1);
                 break;
-            case "focus":
+            case "focus": // the headset runtime reports a change of focus only
+                if (Engine.focused == (words[1] == "on")) break;
                 Engine.focused = words[1] == "on";
                 OVRManager.SetInputFocus(Engine.focused);
                 break;
@@ -231,9 +232,15 @@ public static class Player
             case ParticleSystem system:
                 return "particles " + Visible(system).Count;
             case Renderer renderer:
-                return "renderer " + (renderer.enabled ? "on" : "off") + (renderer.sharedMaterial != null ? " " + renderer.sharedMaterial.color : "");
+                // the lines drawers' meshes carry vertex colours: quads of four vertices, those with alpha 0 not seen
+                var filter = renderer.GetComponent<MeshFilter>();
+                Mesh lines = filter != null ? filter.sharedMesh : null;
+                int quads = lines != null && lines.colors32.Length > 0 ? lines.colors32.Take(lines.triangles.Length / 6 * 4).Where((c, i) => i % 4 == 0 && c.a > 0).Count() : -1;
+                float emission = renderer.sharedMaterial != null ? renderer.sharedMaterial.GetFloat("_Emission") : 0f;
+                return "renderer " + (renderer.enabled ? "on" : "off") + (renderer.sharedMaterial != null ? " " + renderer.sharedMaterial.color : "")
+                    + (emission > 0f ? " emission " + emission.ToString("G3") : "") + (quads >= 0 ? " quads " + quads : "");
             case AudioSource audio:
-                return audio.isPlaying ? "audio playing" : null;
+                return audio.isPlaying ? (AudioListener.pause ? "audio paused" : "audio playing") + " volume " + (audio.volume * AudioListener.volume).ToString("G3") : null;
             case Camera _:
                 return "camera";
             default:

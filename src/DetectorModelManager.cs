@@ -627,6 +627,7 @@ public class DetectorModelManager : MonoBehaviour
         //make the cryostat visible
         ToggleModel("Passive_Cryostat", initialVisibility_Passive_Cryostat);
         SetModelTransparency("Passive_Cryostat", initialTransparency_Passive_Cryostat);
+        InterfaceManager.instance.InitializeBelleIIModelInterfaces();
 
         //make the detector identifiers appear
         detectorIdentifiers.SetActive(true);

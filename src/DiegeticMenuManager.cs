@@ -253,8 +253,7 @@ public class DiegeticMenuManager : MonoBehaviour
     {
         if (canvas.enabled)
         {
-            timelineSlider.minValue = startTime;
-            timelineSlider.maxValue = endTime;
+            timelineSlider.SetRange(startTime, endTime);
             timelineSlider.SetValue(currentTime);
             currentTimeText.text = timeManager.GetCurrentTimeString();
             timescaleFineSlider.SetValue(finePlaybackSpeed);

@@ -523,6 +523,7 @@ public class InterfaceManager : MonoBehaviour {
 		UpdateCurrentEventLabelInfo();
 		UpdateParticleTypeInfo();
 		UpdateTimeInfo();
+		UpdateLoopInfo();
 
 		// Note that event is ready, use this flag to update things that should forever change when a new event is loaded.
 		eventReady = true;

@@ -206,7 +206,8 @@ public class ParticleDisplayUIController : MonoBehaviour
         int i = 0;
         sb[i++] = '#';
         if (neg) sb[i++] = '-';
-        if (tdigit5 > 0)
+        if (tdigit6 > 0) sb[i++] = digit[tdigit6];
+        if (tdigit6 > 0 || tdigit5 > 0)
         {
             sb[i++] = digit[tdigit5];
             sb[i++] = digit[tdigit4];

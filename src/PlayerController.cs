@@ -1335,6 +1335,9 @@ public class PlayerController : MonoBehaviour
 
     private System.Collections.IEnumerator LoadStartupScene()
     {
+        // A menu attached to the camera goes with the viewer scene, not along with the persistent camera.
+        diegeticMenuManager.transform.SetParent(null);
+        SceneManager.MoveGameObjectToScene(diegeticMenuManager.gameObject, SceneManager.GetActiveScene());
         AsyncOperation loadingOperation = SceneManager.LoadSceneAsync("Startup");
         loadingOperation.allowSceneActivation = false;
 

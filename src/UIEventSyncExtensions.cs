@@ -1,5 +1,5 @@
 /*
- * Extension methods that set a slider value, toggle state, dropdown choice or input field text without notifying
+ * Extension methods that set a slider value or range, toggle state, dropdown choice or input field text without notifying
  * listeners. Each one swaps in an empty event object around the assignment and puts the original
  * back afterwards.
  */
@@ -29,6 +29,18 @@ public static class UIEventSyncExtensions
         Slider.SliderEvent oldEvent = instance.onValueChanged;
         instance.onValueChanged = emptySliderEvent;
         instance.value = value;
+        instance.onValueChanged = oldEvent;
+    }
+
+    /// <summary>
+    /// Sets the range for sliders without firing broadcasting change events (the value is clamped into it).
+    /// </summary>
+    public static void SetRange(this Slider instance, float minValue, float maxValue)
+    {
+        Slider.SliderEvent oldEvent = instance.onValueChanged;
+        instance.onValueChanged = emptySliderEvent;
+        instance.minValue = minValue;
+        instance.maxValue = maxValue;
         instance.onValueChanged = oldEvent;
     }
 

@@ -769,6 +769,9 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() => Engine.activeScene;
 
+        // A root object leaves the objects kept across loads for the active scene, the stand-in's only other scene.
+        public static void MoveGameObjectToScene(GameObject go, Scene scene) => go.persistent = false;
+
         public static AsyncOperation LoadSceneAsync(string sceneName) => Queue(Engine.FindScene(-1, sceneName));
 
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Queue(Engine.FindScene(sceneBuildIndex, null));

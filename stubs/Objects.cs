@@ -320,12 +320,15 @@ namespace UnityEngine
             var worldPosition = position;
             var worldRotation = rotation;
             var worldScale = lossyScale;
+            bool keptAcrossLoads = root.m_GameObject.persistent;
             Engine.ChangeActive(m_GameObject, () =>
             {
                 Detach();
                 m_Parent = p;
                 if (p is object) p.m_Children.Add(this);
             });
+            // As in Unity, an object taken off a root kept across loads stays in that root's scene.
+            if (p is null) m_GameObject.persistent |= keptAcrossLoads;
             if (worldPositionStays)
             {
                 position = worldPosition;

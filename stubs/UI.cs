@@ -241,8 +241,8 @@ namespace UnityEngine.UI
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
+        public float minValue { get => m_MinValue; set { if (value == m_MinValue) return; m_MinValue = value; Set(m_Value); } }
+        public float maxValue { get => m_MaxValue; set { if (value == m_MaxValue) return; m_MaxValue = value; Set(m_Value); } }
 
         public virtual float value { get => m_Value; set => Set(value); }
 

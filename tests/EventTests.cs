@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -19,10 +20,10 @@ public class EventTests
     const string Red = "RGBA(1.000, 0.000, 0.000, 1.000)", Green = "RGBA(0.000, 1.000, 0.000, 1.000)";
     static readonly Vector3 X = Vector3.right, Y = Vector3.up, Z = Vector3.forward;
 
-    // A gamma flying 3.3 ns and a pi+ 1.7 ns: an event that plays for a while.
-    internal static string Long(float length = 100f) => Events.Header
-        + Events.Track(1, 0, "gamma", 0f, 0f, 500f, Y, Vector3.zero, 0f, length, Enumerable.Repeat("Belle2.Envelope", 10).ToArray())
-        + Events.Track(2, 0, "pi+", 139.57f, 1f, 300f, X, Vector3.zero, 0f, 100f, "VXD.Envelope", "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC");
+    // A gamma flying 3.3 ns and a pi+ 1.7 ns from t0: an event that plays for a while.
+    internal static string Long(float length = 100f, float t0 = 0f) => Events.Header
+        + Events.Track(1, 0, "gamma", 0f, 0f, 500f, Y, Vector3.zero, t0, length, Enumerable.Repeat("Belle2.Envelope", 10).ToArray())
+        + Events.Track(2, 0, "pi+", 139.57f, 1f, 300f, X, Vector3.zero, t0, 100f, "VXD.Envelope", "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC");
 
     // Runs until the event plays (the countdown ends at ~22.5 s, and files are read in real time), then 0.4 s more.
     internal static void Play(Session s)
@@ -251,11 +252,12 @@ public class EventTests
         Assert.InRange(Session.Now - t, 1f, 1.1f);
     }
 
-    // Job 6: arrows scrub the time and change the fine speed; the timeline, fine and log sliders set them.
+    // Job 6: arrows scrub the time and change the fine speed; the timeline, fine and log sliders set them (on an event
+    // that starts past the timeline's first range).
     [Fact]
     public void TimeAndSpeedFollowArrowsAndSliders()
     {
-        using var s = new Session(("events.lis", "Long, l.csv, l.root, l.png\n"), ("l.csv", Long(200f)));
+        using var s = new Session(("events.lis", "Long, l.csv, l.root, l.png\n"), ("l.csv", Long(200f, 2f)));
         Play(s);
         Menu(s, "Main");
         float t = Session.Now;
@@ -269,8 +271,8 @@ public class EventTests
         Assert.Contains($"slider {fine:G4} [0..2]", s.Run("show " + Main + "Slider_SpeedFine"));
 
         s.Slide(Main + "Slider_Timeline", 0.25f);
-        float end = TimeManager.instance.GetEndTime();
-        Assert.InRange(Session.Now, 0.25f * end, 0.25f * end + 0.05f);
+        float quarter = Mathf.Lerp(TimeManager.instance.GetStartTime(), TimeManager.instance.GetEndTime(), 0.25f);
+        Assert.InRange(Session.Now, quarter, quarter + 0.05f);
         Assert.Contains($"\"{Session.Now:N3} ns\"", s.Run("show " + Main + "CurrentTime"));
         s.Slide(Main + "Slider_SpeedFine", 0.25f);
         s.Slide(Main + "Slider_SpeedLog", 0.75f);
@@ -319,8 +321,11 @@ public class EventTests
         Assert.False(Session.Get<Toggle>(Main + "Toggle_Loop").isOn);
         Assert.Contains("toggle on", s.Run("show " + Particles + "Toggle_EventCycle"));
         Assert.Contains("toggle off", s.Run("show " + Particles + "Toggle_EventLoop"));
+        s.Run("key Return"); // closed while its timeline is past the next event's end, opened again as that one plays
         Until(s, () => EventManager.instance.currentEventIndex == 1 && EventManager.instance.eventState == EventState.Animating);
-        s.Run("seconds 0.2");
+        s.Run("seconds 0.2\nkey Return");
+        Assert.InRange(Session.Now, 0.15f, 0.25f);
+        Assert.Equal($"{TimeManager.instance.GetLoopEndTime():###.###}", Session.Get<TMP_Text>(Main + "EndLoopTime").text);
         Assert.Equal(new[] { "e-" }, EventManager.instance.typeByIndex);
         Assert.Contains("dropdown 1 of [One, Two]", s.Run("show " + Particles + "Dropdown_Events"));
         Assert.Single(Positions(s.Run("show " + Systems)));

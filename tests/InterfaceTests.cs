@@ -194,12 +194,16 @@ public class InterfaceTests
         Near(start, Body.position);
         Assert.Equal(0f, Turned(0f, Player.Find(Head).transform.localRotation.eulerAngles.y), 2);
 
-        s.Run("key Tab\nframes 2");
+        s.Run("key Return\nkey Alpha0\naim DiegeticMenu/MainMenu/Button_AttachToCamera\nkey Space\nkey Tab\nframes 2");
         Assert.Equal("Startup", SceneManager.GetActiveScene().name);
+        Assert.DoesNotContain("DiegeticMenu", s.Run("show"));
         s.Run("seconds 11");
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
         Assert.True(Player.Find("BelleIISimulation").activeSelf);
         Near(start, Body.position);
+        s.Run("key Return\nkey Alpha0");
+        s.Press("DiegeticMenu/MainMenu/Toggle_Loop");
+        Assert.True(Session.Get<Toggle>("DiegeticMenu/MainMenu/Toggle_Loop").isOn);
     }
 
     // Job 20: the menu's audio toggle and volume; losing the input focus stops time and audio until it returns,
@@ -223,6 +227,8 @@ public class InterfaceTests
         s.Run("focus on\nseconds 1");
         Assert.False(AudioListener.pause);
         Assert.True(Time.time > stopped + 0.9f);
+        s.Run("focus off\nfocus off\nfocus on"); // the runtime reports changes only
+        Assert.False(AudioListener.pause);
     }
 
     // Job 21: the small parts as the scene uses them.

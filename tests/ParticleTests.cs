@@ -13,7 +13,7 @@ static class Viewer
     static readonly string[] Cdc = Enumerable.Repeat("CDC.SenseLayers:CDC", 8).ToArray();
     static readonly string[] Muon = new[] { "BeamPipe.vacuum", "PXD.Layer1.Sensor:PXD", "SVD.Layer3.Sensor:SVD" }.Concat(Cdc).Concat(new[] { "ECL.BarrelCrystal:ECL", "ECL.BarrelCrystal:ECL" }).ToArray();
 
-    // Beams -6/-7; muons 1 (losing momentum) and 2; 1's children 3 and 9, grandchild 4, great-grandchild 7; 2's secondary
+    // Beams -6/-7; muons 1 (losing momentum) and 2; 1's children 3 and 9, grandchild 4, great-grandchild 123456; 2's secondary
     // -12 and child 8; photon 5 and pion 6 from the collision.
     public static readonly string Family = Events.Header
         + Events.Track(-6, 0, "e-", 0.511f, -1f, 7000f, Vector3.forward, new Vector3(0f, 0f, -600f), -2f, 150f, "BeamPipe.vacuum", "BeamPipe.vacuum", "BeamPipe.vacuum", "BeamPipe.vacuum")
@@ -22,7 +22,7 @@ static class Viewer
         + Events.Track(2, 0, "mu+", 105.66f, 1f, 1000f, new Vector3(-1f, 0.2f, 0f), Vector3.zero, 0f, 100f, Muon)
         + Events.Track(3, 1, "e-", 0.511f, -1f, 50f, new Vector3(1f, 1f, 0f), new Vector3(400f, 0f, 0f), 1.34f, 100f, Cdc.Take(5).ToArray())
         + Events.Track(4, 3, "gamma", 0f, 0f, 20f, Vector3.up, new Vector3(612f, 212f, 0f), 2.4f, 100f, "ECL.BarrelCrystal:ECL", "ECL.BarrelCrystal:ECL")
-        + Events.Track(7, 4, "e+", 0.511f, 1f, 10f, Vector3.right, new Vector3(612f, 412f, 0f), 3.1f, 100f, "CDC.SenseLayers:CDC")
+        + Events.Track(123456, 4, "e+", 0.511f, 1f, 10f, Vector3.right, new Vector3(612f, 412f, 0f), 3.1f, 100f, "CDC.SenseLayers:CDC")
         + Events.Track(9, 1, "e-", 0.511f, -1f, 40f, new Vector3(1f, -1f, 0f), new Vector3(800f, 0f, 0f), 2.68f, 100f, "CDC.SenseLayers:CDC")
         + Events.Track(-12, 2, "e-", 0.511f, -1f, 30f, Vector3.down, new Vector3(-500f, 100f, 0f), 1.7f, 100f, Cdc.Take(4).ToArray())
         + Events.Track(8, 2, "gamma", 0f, 0f, 15f, new Vector3(-1f, 1f, 0f), new Vector3(-700f, 140f, 0f), 2.35f, 100f, "ECL.BarrelCrystal:ECL")
@@ -118,6 +118,9 @@ public class ParticleTests
 
     static Color32 Colour(string type) => EventManager.instance.spriteColorByIndex[Type(type)];
 
+    // The path-line quads the text view counts as drawn.
+    static int Quads(Session s) => int.Parse(s.Run("show BelleIISimulation/BelleII/ParticlePathLines").Split(" quads ")[1].Split('\n')[0]);
+
     // Job 11: the list holds the event's types; a type's toggle hides and shows its particles and path lines (one pressed
     // while the next event loads changes nothing); B hides and shows dead particles; the size slider; Y and the hits toggle.
     [Fact]
@@ -143,6 +146,7 @@ public class ParticleTests
 
         Assert.Equal(3, Viewer.Drawn(Viewer.Controller(Type("gamma"))).Length);
         s.Press(TypeToggle("gamma"));
+        Assert.Equal(Lines().SelectMany(g => g).Count(a => a > 0) / 4, Quads(s)); // the quads not hidden by a zero alpha
         Assert.Contains("| particles 0 | renderer off", s.Run("show " + Systems));
         Assert.Empty(Viewer.Drawn(Viewer.Controller(Type("gamma"))));
         Assert.Equal(new byte[] { 0 }, Lines()[Colour("gamma")].Distinct());
@@ -206,6 +210,10 @@ public class ParticleTests
         s.Press(Menu + "Button_DeselectAll");
         Assert.Empty(Engine.FindComponents<ParticleDisplayUIController>());
         Assert.DoesNotContain("SelectionRing", s.Run("show " + Systems));
+        s.Run("key Return");
+        Viewer.At(s, 3.2f);
+        Viewer.Pick(s, 123456);
+        Assert.NotNull(Viewer.Panel(123456)); // "#123456", all six digits
     }
 
     // Job 13: Focus shows only the particle's family (and the beams); pressing it again, or Unfocus, shows all; a secondary's
@@ -252,7 +260,7 @@ public class ParticleTests
         Viewer.At(s, 2.3f);
         Viewer.Pick(s, 3);
         s.Press(Viewer.Panel(3).focusButton);
-        Assert.Equal(new[] { 2, 5, 6, 8, 9 }, new[] { -12, -7, -6, 1, 2, 3, 4, 5, 6, 7, 8, 9 }.Where(id => (Data(id).isHidden & 1) != 0));
+        Assert.Equal(new[] { 2, 5, 6, 8, 9 }, new[] { -12, -7, -6, 1, 2, 3, 4, 5, 6, 123456, 8, 9 }.Where(id => (Data(id).isHidden & 1) != 0));
     }
 
     // The gaze ray picks the nearest live particles ahead of the head, all of them on a tie, none behind the head.
