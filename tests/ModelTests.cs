@@ -24,6 +24,7 @@ public class ModelTests
         using var s = Viewer.Open(Viewer.Family);
         Assert.Equal(0.15f, Slider("Passive_Cryostat"), 3); // as the countdown left it
         Viewer.Pick(s, 1); // the muon is in the PXD at 0.4 ns
+        Assert.Equal(0.3f, Material("Active_PXD").GetFloat("_Emission"));
         Assert.Contains("emission 0.3", s.Run("show " + Model + "ActiveModels/Active_PXD"));
         Viewer.At(s, 1.5f);
         Assert.Equal(0f, Material("Active_PXD").GetFloat("_Emission"));
