@@ -87,6 +87,9 @@ static class ViewerScene
                 case "Active_BKLM_Scint":
                     section = Section(name, activeModels, name + "_Material", 9, 2);
                     break;
+                case "Active_TOP_Sensitive": // the quartz bars, whose material the passive TOP's bars share
+                    section = Section(name, activeModels, "TOP_Quartz");
+                    break;
                 case "Active_EKLM":
                     section = Go(name, activeModels);
                     SectionMeshes(Go("Endcap_1", section.transform, new Vector3(0f, 0f, 2.2f)).transform, "EKLM_Material", 3, 2);
@@ -108,7 +111,7 @@ static class ViewerScene
             {
                 section = Go(name, passiveModels);
                 SectionMeshes(Go("subobjects", section.transform).transform, "Passive_TOP_Material", 1, 2);
-                SectionMeshes(Go("Top", section.transform).transform, "Passive_TOP_Quartz", 3, 2);
+                SectionMeshes(Go("Top", section.transform).transform, "TOP_Quartz", 3, 2);
             }
             else
             {

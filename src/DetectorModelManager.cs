@@ -383,8 +383,8 @@ public class DetectorModelManager : MonoBehaviour
             UnityEngine.Material[] newMaterialInstances = new UnityEngine.Material[materialsInstances.Length];
             for (int j = 0; j < materialsInstances.Length; j++)
             {
-                //find the key that would get us a unique material
-                string keyName = materialsInstances[j].name;
+                //find the key that would get us a material unique to this model
+                string keyName = materialsInstances[j].name + "/" + goName;
                 
                 //if we haven't seen this material before, store it
                 if (!uniqueMaterials.ContainsKey(keyName))
@@ -443,7 +443,7 @@ public class DetectorModelManager : MonoBehaviour
     public float GetTransparencyValueFromGameObjectsChildren(GameObject go)
     {
         //return the transparency value for a particular detector's renders
-        if (modelMaterials.ContainsKey(go.name))
+        if (modelMaterials.ContainsKey(go.name) && modelMaterials[go.name].Count > 0)
         {
             //so we just pull the first one, since one detector's materials should all have the same alpha value
             //this may not be a proper assumption in the future, later consider looping and asserting

@@ -267,8 +267,8 @@ public class DiegeticMenuManager : MonoBehaviour
         loopToggle.SetValue(bLoop);
         eventCycleToggle.SetValue(!bLoop);
         eventLoopToggle.SetValue(bLoop);
-        startLoopTimeText.text = String.Format("{0:###.###}", startLoopTime);
-        endLoopTimeText.text = String.Format("{0:###.###}", endLoopTime);
+        startLoopTimeText.text = String.Format("{0:###.###;-###.###;0}", startLoopTime);
+        endLoopTimeText.text = String.Format("{0:###.###;-###.###;0}", endLoopTime);
     }
 
     public void UpdateParticleTypeInfo(List<string> particleTypes)
@@ -455,6 +455,11 @@ public class DiegeticMenuManager : MonoBehaviour
     public void LoadPreset(int presetNum)
     {
         presetNum -= 1;
+
+        if (modelPresets[presetNum] is null)
+        {
+            return;
+        }
 
         for (int i = 0; i < activeModelUISectionToggleComponentsInChildren.Length; ++i)
         {

@@ -21,7 +21,7 @@ public class DiegeticMenuRigidBodyController : MonoBehaviour {
 
         Quaternion truncatedMocapRotation = new Quaternion((float)Math.Round(rotation.x, 2), (float)Math.Round(rotation.y, 2), (float)Math.Round(rotation.z, 2), (float)Math.Round(rotation.w, 2));
         Quaternion rotationQuaternion_frontBack = Quaternion.AngleAxis(rotationOffset_frontBack, Vector3.right);
-        Quaternion rotationQuaternion_leftRight = Quaternion.AngleAxis(rotationOffset_leftRight, Vector3.right);
+        Quaternion rotationQuaternion_leftRight = Quaternion.AngleAxis(rotationOffset_leftRight, Vector3.forward);
         transform.rotation = truncatedMocapRotation * rotationQuaternion_frontBack * rotationQuaternion_leftRight;
     }
 }

@@ -276,6 +276,7 @@ public class EventManager : MonoBehaviour
             StopCoroutine(parseCoroutine);
         }
 
+        eventContentsLength = 0;
         readCoroutine = StartCoroutine(ReadEvent(eventIndex));
         parseCoroutine = StartCoroutine(ParseEvent());
     }

@@ -42,8 +42,8 @@ public class GazeRaycaster : GraphicRaycaster, IPointerEnterHandler, IPointerExi
 		if (checkForBlocking && blockingObjects != BlockingObjects.None) {
 			if (blockingObjects == BlockingObjects.ThreeD || blockingObjects == BlockingObjects.All) {
 				int hits = Physics.RaycastNonAlloc(ray, raycastHits, m_Distance, m_BlockingMask);
-				if (hits > 0) {
-					hitDistance = Mathf.Min(hitDistance, raycastHits[0].distance);
+				for (int hit = 0; hit < hits; hit++) {
+					hitDistance = Mathf.Min(hitDistance, raycastHits[hit].distance);
 				}
 			}
 

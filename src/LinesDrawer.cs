@@ -84,7 +84,7 @@ public partial class LinesDrawer : MonoBehaviour
         normals.Clear();
         colors.Clear();
         // how many meshes do we need to draw the segments?
-        int nGameObjects = (nSegments*4 + maxVertices-1) / maxVertices;
+        int nGameObjects = Mathf.Max(1, (nSegments*4 + maxVertices-1) / maxVertices);
         for(int i = 0; i < nGameObjects; ++i) {
             GetNextGO();
         }

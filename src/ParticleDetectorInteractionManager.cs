@@ -253,7 +253,7 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
         // match size change
         transform.localScale = belleIITransform.localScale;
         belleIIScale = belleIITransform.localScale.x;
-        float inverseUndoLtransformScale = Mathf.Sqrt(1/belleIIScale);
+        float inverseUndoLtransformScale = 1/belleIIScale;
         // populate the list of hits positions
         for (int hit = 0; hit < nHits; hit++){
             points[hit].startColor = clearColor;

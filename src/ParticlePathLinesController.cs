@@ -18,7 +18,7 @@ public class ParticlePathLinesController : MonoBehaviour
 
     private EventManager eventManager;
 
-    void Start()
+    void Awake()
     {
         // common initializations
         eventManager = EventManager.instance;

@@ -128,7 +128,7 @@ public class ParticleSystemController : MonoBehaviour
     }
 
     // Use this for initialization
-    void Start()
+    void Awake()
     {
         myParticleSystem = GetComponent<ParticleSystem>();
         myParticleSystemRenderer = myParticleSystem.GetComponent<ParticleSystemRenderer>();
@@ -971,7 +971,7 @@ public class ParticleSystemController : MonoBehaviour
             {
                 theParticleData = particles[ii];
                 int i0 = ii - particlesFirstIndex; // This relative particle index is used to access particle properties in the particles' lists.
-                var previous = particleMeasurements[theParticleData.measurementsPreviousIndex];
+                var previous = particleMeasurements[theParticleData.currentState == ParticleState.Dead ? theParticleData.measurementsLastIndex : theParticleData.measurementsPreviousIndex];
                 points[i0].startSize = currentSpriteSizeScale * previous.spriteSize;
             }
         }

@@ -541,9 +541,14 @@ public class ParticleSystemsManager : MonoBehaviour {
 
             nParticleTrailFreeIndices = newCount - particleTrailFreeIndices.Count;
             for (int i = particleTrailFreeIndices.Count; i < newCount; i++) {
+                // the new trail takes a place in the free region at the front, whose trail in use moves to the end
+                int free = i - count;
+                int inUse = particleTrailFreeIndices[free];
                 particleTrails.Add(new ParticleTrail());
-                particleTrailFreeIndices.Add(i);
-                reverseIndices.Add(i);
+                particleTrailFreeIndices.Add(inUse);
+                reverseIndices[inUse] = i;
+                particleTrailFreeIndices[free] = i;
+                reverseIndices.Add(free);
             }
         }
 

@@ -9,6 +9,8 @@ using System;
 
 using System.Collections.Generic;
 
+using System.Globalization;
+
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
@@ -91,10 +93,10 @@ public class ParticleConstantsManager : MonoBehaviour
 				string friendlyName = columns[3];
 				if (friendlyName.Length == 0)
 					friendlyName = PDGName;
-				// Convert.ToSingle parses with the current culture and throws on empty or
-				// malformed text.
-				float mass = Convert.ToSingle(columns[4]);
-				float charge = Convert.ToSingle(columns[5]);
+				// Convert.ToSingle parses with a decimal point whatever the culture, and throws on
+				// empty or malformed text.
+				float mass = Convert.ToSingle(columns[4], CultureInfo.InvariantCulture);
+				float charge = Convert.ToSingle(columns[5], CultureInfo.InvariantCulture);
 				// An empty column 9 picks the translucent magenta default; otherwise each of
 				// columns 7 to 9 must parse as 0 to 255, or Convert.ToByte throws.
 				Color32 color = (columns[9].Length == 0)

@@ -1341,7 +1341,7 @@ public class PlayerController : MonoBehaviour
         AsyncOperation loadingOperation = SceneManager.LoadSceneAsync("Startup");
         loadingOperation.allowSceneActivation = false;
 
-        while (true)
+        while (!loadingOperation.isDone)
         {
             if (!loadingOperation.isDone && loadingOperation.progress >= 0.9f)
             {

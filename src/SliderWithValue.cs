@@ -21,7 +21,7 @@ public class SliderWithValue : MonoBehaviour
 
     void OnDisable()
     {
-        slider.onValueChanged.RemoveAllListeners();
+        slider.onValueChanged.RemoveListener(ChangeValue);
     }
 
     void ChangeValue(float value)

@@ -20,7 +20,7 @@ public class SliderWithValue_TimeScale : MonoBehaviour
 
     void OnDisable()
     {
-        slider.onValueChanged.RemoveAllListeners();
+        slider.onValueChanged.RemoveListener(ChangeValue);
     }
 
 

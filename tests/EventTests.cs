@@ -231,6 +231,26 @@ public class EventTests
         Assert.Contains("\"Hits only\" RGBA(1.000, 1.000, 0.000, 1.000)", board);
     }
 
+    // More types than the 30 particle systems and path-line controllers made at the start, and more particles in
+    // flight than the 3500 trails made then: each type is drawn, and no two particles share a trail.
+    [Fact]
+    public void PoolsGrowForManyTypesAndParticles()
+    {
+        var csv = new StringBuilder(Events.Header);
+        for (int i = 0; i < 3600; i++)
+        {
+            csv.Append(Events.Track(i + 1, 0, "type" + i * 31 / 3600, 1f, 0f, 500f, new Vector3(Mathf.Cos(i), Mathf.Sin(i), 0.1f), Vector3.zero, 0f, 100f, "Belle2.Envelope", "Belle2.Envelope"));
+        }
+        using var s = new Session(("events.lis", "Many, m.csv, m.root, m.png\n"), ("m.csv", csv.ToString()));
+        Play(s);
+        var e = EventManager.instance;
+        Assert.Equal(31, e.typeByIndex.Count);
+        Assert.InRange(Session.Now, 0.1f, 0.6f); // all in flight
+        Assert.Equal(3600, Positions(s.Run("show " + Systems)).Count);
+        Assert.Equal(4 * 2 * 3600, Player.Find("BelleIISimulation/BelleII/ParticlePathLines/PathLinesDrawer").GetComponentsInChildren<MeshFilter>().Sum(m => m.mesh.vertexCount));
+        Assert.Equal(3600, e.particles.Take(e.nParticlesInUse).Select(p => p.trailIndex).Where(t => t >= 0).Distinct().Count());
+    }
+
     // Job 5: X and the menu's pause toggle pause and resume; the timeboard is red while paused, green while running.
     [Fact]
     public void PauseAndResume()
@@ -331,17 +351,24 @@ public class EventTests
         Assert.Single(Positions(s.Run("show " + Systems)));
     }
 
-    // Job 8: choosing another event in the Events dropdown and pressing Load reads, parses and shows it.
+    // Job 8: choosing another event in the Events dropdown and pressing Load reads, parses and shows it, also while
+    // the event loaded before it is still being parsed.
     [Fact]
     public void ChosenEventLoads()
     {
-        using var s = new Session(("events.lis", "One, l.csv, l.root, l.png\nTwo, e.csv, e.root, e.png\n"), ("l.csv", Long()),
-            ("e.csv", Events.Header + Events.Track(7, 0, "e-", 0.511f, -1f, 100f, Z, Vector3.zero, 0f, 100f, "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC")));
+        using var s = new Session(("events.lis", "One, l.csv, l.root, l.png\nTwo, e.csv, e.root, e.png\nBig, b.csv, b.root, b.png\n"), ("l.csv", Long()),
+            ("e.csv", Events.Header + Events.Track(7, 0, "e-", 0.511f, -1f, 100f, Z, Vector3.zero, 0f, 100f, "CDC.SenseLayers:CDC", "CDC.SenseLayers:CDC")),
+            ("b.csv", Events.Header + Events.Track(1, 0, "gamma", 0f, 0f, 500f, Y, Vector3.zero, 0f, 0.01f, Enumerable.Repeat("Belle2.Envelope", 20000).ToArray())));
         Play(s);
         Menu(s, "Particle");
         s.Press(Particles + "Dropdown_Events");
+        s.Press(Particles + "Dropdown_Events/Dropdown List/Viewport/Content/Item 2: Big");
+        s.Press(Particles + "Button_LoadEvent");
+        Until(s, () => EventManager.instance.eventState == EventState.Parsing);
+        s.Press(Particles + "Dropdown_Events");
         s.Press(Particles + "Dropdown_Events/Dropdown List/Viewport/Content/Item 1: Two");
-        Assert.Contains("dropdown 1 of [One, Two]", s.Run("show " + Particles + "Dropdown_Events"));
+        Assert.Contains("dropdown 1 of [One, Two, Big]", s.Run("show " + Particles + "Dropdown_Events"));
+        Assert.Equal(EventState.Parsing, EventManager.instance.eventState);
         s.Press(Particles + "Button_LoadEvent");
         Until(s, () => EventManager.instance.currentEventIndex == 1 && EventManager.instance.eventState == EventState.Animating);
         s.Run("seconds 0.5");

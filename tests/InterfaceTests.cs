@@ -261,9 +261,10 @@ public class InterfaceTests
         s.Run("aim DiegeticMenu/DetectorMenu/Button_ClearHighlight\nkey Space");
         Assert.Equal(before, mesh.sharedMaterial.color);
 
-        // The motion-capture client sends the menu board's pose every frame.
+        // The motion-capture client sends the menu board's pose every frame; the board leans back and, set so, sideways.
+        Menu.GetComponent<DiegeticMenuRigidBodyController>().rotationOffset_leftRight = 20f;
         s.Run("mocap DiegeticMenu 1.234 1.456 -2.341 0 1 0 0\nmocap DiegeticMenu 1.234 1.456 -2.341 0 1 0 0");
-        Quaternion tilted = Quaternion.Euler(0f, 180f, 0f) * Quaternion.AngleAxis(30f, Vector3.right);
+        Quaternion tilted = Quaternion.Euler(0f, 180f, 0f) * Quaternion.AngleAxis(30f, Vector3.right) * Quaternion.AngleAxis(20f, Vector3.forward);
         Near(tilted * Vector3.forward, Menu.transform.forward, 1e-4f);
         Near(tilted * Vector3.up, Menu.transform.up, 1e-4f);
         Near(new Vector3(1.23f, 1.46f, -2.34f) + tilted * Vector3.forward * 0.1f, Menu.transform.position, 1e-4f);

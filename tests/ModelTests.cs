@@ -45,6 +45,7 @@ public class ModelTests
 
         s.Slide(Menu + "Slider_PassiveModel", 0.25f);
         Assert.All(ViewerScene.PassiveSections.Cast<string>().Where((n, i) => i % 2 == 0), n => Assert.Equal(0.25f, Material(n).color.a, 3));
+        Assert.NotSame(Material("Active_TOP_Sensitive"), Material("Passive_TOP")); // bars of one material, faded apart
         s.Press(Menu + "Toggle_ActiveModel");
         Assert.Empty(Shown("ActiveModels"));
         s.Press(Menu + "Toggle_ActiveModel");
@@ -56,6 +57,8 @@ public class ModelTests
         s.Press(Menu + "Button_Presets");
         Assert.Contains("PresetsModelUISection", s.Run("show DiegeticMenu"));
         Assert.DoesNotContain("ActiveModelUISection", s.Run("show DiegeticMenu"));
+        s.Press(Menu + "PresetsModelUISection/PresetsLoadUISection/Button_LoadPreset2"); // not stored: nothing changes
+        Assert.Equal(new[] { "Active_ECL" }, Shown("ActiveModels"));
         s.Press(Menu + "PresetsModelUISection/Button_StorePreset1");
         s.Press(Menu + "Button_ActiveModels");
         s.Press(Menu + "Toggle_ActiveModel");
