@@ -1343,7 +1343,7 @@ public class PlayerController : MonoBehaviour
 
         while (!loadingOperation.isDone)
         {
-            if (!loadingOperation.isDone && loadingOperation.progress >= 0.9f)
+            if (loadingOperation.progress >= 0.9f)
             {
                 loadingOperation.allowSceneActivation = true;
             }
