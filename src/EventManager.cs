@@ -35,7 +35,7 @@ public class EventManager : MonoBehaviour
     private List<string> eventCSVFilenames = new List<string>();
     private List<string> eventROOTFilenames = new List<string>();
 
-    private byte[] rawImageBuffer = new byte[128 * 1024];
+    private byte[] rawImageBuffer = new byte[Const.ImageSize];
     private Rect rect = new Rect(0, 0, 1, 1);
     private Vector2 pivot = Vector2.one * 0.5f;
 
@@ -128,30 +128,30 @@ public class EventManager : MonoBehaviour
     public int nParticlesInUse;
 
     [HideInInspector]
-    public List<string> typeByIndex = new List<string>(30);
-    private Dictionary<string, int> indexByType = new Dictionary<string, int>(30);
+    public List<string> typeByIndex = new List<string>(Const.Types);
+    private Dictionary<string, int> indexByType = new Dictionary<string, int>(Const.Types);
     [HideInInspector]
-    public List<float> massByIndex = new List<float>(30);
+    public List<float> massByIndex = new List<float>(Const.Types);
     [HideInInspector]
-    public List<float> chargeByIndex = new List<float>(30);
+    public List<float> chargeByIndex = new List<float>(Const.Types);
     [HideInInspector]
-    public List<bool> isOpticalPhotonByIndex = new List<bool>(30);
+    public List<bool> isOpticalPhotonByIndex = new List<bool>(Const.Types);
     [HideInInspector]
-    public List<Color32> spriteColorByIndex = new List<Color32>(30);
+    public List<Color32> spriteColorByIndex = new List<Color32>(Const.Types);
 
     [HideInInspector]
-    public List<ParticleDataMeasurement> particleMeasurements = new List<ParticleDataMeasurement>(150000);
+    public List<ParticleDataMeasurement> particleMeasurements = new List<ParticleDataMeasurement>(Const.Measurements);
     [HideInInspector]
-    public List<float> particleTimeStamps = new List<float>(150000);
+    public List<float> particleTimeStamps = new List<float>(Const.Measurements);
     [HideInInspector]
-    public List<ParticleData> particles = new List<ParticleData>(30000);
+    public List<ParticleData> particles = new List<ParticleData>(Const.TrackIDs);
 
     [HideInInspector]
-    public Dictionary<int, int> particleCountByType = new Dictionary<int, int>(30);
+    public Dictionary<int, int> particleCountByType = new Dictionary<int, int>(Const.Types);
     [HideInInspector]
-    public Dictionary<int, int> particleFirstIndexByType = new Dictionary<int, int>(30);
+    public Dictionary<int, int> particleFirstIndexByType = new Dictionary<int, int>(Const.Types);
     [HideInInspector]
-    public Dictionary<int, int> measurementsByType = new Dictionary<int, int>(30);
+    public Dictionary<int, int> measurementsByType = new Dictionary<int, int>(Const.Types);
 
     private Dictionary<string, int> indexByVolume = new Dictionary<string, int>(10);
     [HideInInspector]
@@ -162,7 +162,7 @@ public class EventManager : MonoBehaviour
     public List<string> detectorByIndex = new List<string>(10);
 
     private string[] delimiters = { "\r\n", "\n" };
-    private byte[] downloadBuffer = new byte[65536];
+    private byte[] downloadBuffer = new byte[Const.BufferSize];
 
     private TimeManager timeManager;
     private ParticleConstantsManager particleConstantsManager;
@@ -219,7 +219,7 @@ public class EventManager : MonoBehaviour
 
         StartCoroutine(FadeScene());
 
-        eventContents = new List<byte>(32000 * 1024);
+        eventContents = new List<byte>(Const.FileSize);
         particleComparer = new ParticleComparer();
 
         timeManager = TimeManager.instance;

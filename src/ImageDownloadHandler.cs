@@ -39,7 +39,7 @@ public class ImageDownloadHandler : DownloadHandlerScript
 		int val = actualLength + dataLength;
 		// Example: 130000 bytes stored plus a 2000-byte chunk makes 132000, over 131072, so
 		// returning false aborts the request.
-		if (val > 131072)
+		if (val > Const.ImageSize)
 		{
 			return false;
 		}

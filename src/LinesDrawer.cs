@@ -19,7 +19,7 @@ public partial class LinesDrawer : MonoBehaviour
     // mesh data
     // the maximum values for unity meshes
     private const int maxVertices = 65532;
-    private const int maxTriangleIndices = 65532/2*3; // 98298, enough for 49,149 quadrilaterals
+    private const int maxTriangleIndices = maxVertices/2*3; // 98298, enough for 49,149 quadrilaterals
     private const int capacity = 12;
     private List<List<Vector3>> vertices = new List<List<Vector3>>(capacity);
     private List<List<Vector3>> normals = new List<List<Vector3>>(capacity);

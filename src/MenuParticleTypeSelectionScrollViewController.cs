@@ -10,9 +10,9 @@ public class MenuParticleTypeSelectionScrollViewController : MonoBehaviour
 
     public GameObject itemPrefab;
 
-    private List<GameObject> particleTypeGOs = new List<GameObject>(30);
-    private List<Text> particleTypes = new List<Text>(30);
-    private List<Toggle> particleToggles = new List<Toggle>(30);
+    private List<GameObject> particleTypeGOs = new List<GameObject>(Const.Types);
+    private List<Text> particleTypes = new List<Text>(Const.Types);
+    private List<Toggle> particleToggles = new List<Toggle>(Const.Types);
 
     private void CreateGOs(int count)
     {

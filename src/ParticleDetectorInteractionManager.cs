@@ -12,7 +12,7 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
 
     AudioSource[] audioSources;
 
-    const int maxHits = 5000;
+    const int maxHits = Const.Hits;
 
     List<int> hitParticleIndices = new List<int>(maxHits);
     List<Vector3> hitPositions = new List<Vector3>(maxHits);

@@ -17,7 +17,7 @@ public class ParticlePathLinesManager : MonoBehaviour
 
     private int nParticlePathLinesControllersInUse;
     private EventManager eventManager;
-    private List<ParticlePathLinesController> particlePathLinesControllers = new List<ParticlePathLinesController>(30);
+    private List<ParticlePathLinesController> particlePathLinesControllers = new List<ParticlePathLinesController>(Const.Types);
 
     // single instance singleton
     public static ParticlePathLinesManager instance { get; private set; }
@@ -29,7 +29,7 @@ public class ParticlePathLinesManager : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        for (int i = 0; i < 30; i++) {
+        for (int i = 0; i < Const.Types; i++) {
             GameObject pathLinesControllerGO = Instantiate(pathLinesControllerPrefab, Vector3.zero, Quaternion.identity, transform);
             // maintain the small relative offset while springing to life
             pathLinesControllerGO.transform.localPosition = Vector3.zero;
@@ -49,7 +49,7 @@ public class ParticlePathLinesManager : MonoBehaviour
         linesDrawer = linesDrawerGO.GetComponent<LinesDrawer>();
         // this will always be too greedy because the mesh will be instantiated with this capacity at least
         // although its filled up to zero
-        linesDrawer.Initialize(150000);
+        linesDrawer.Initialize(Const.Measurements);
     }
 
     void DrawLines()
@@ -94,11 +94,11 @@ public class ParticlePathLinesManager : MonoBehaviour
             ParticleData pd = eventManager.particles[i];
             if (bStateOnOff) {
                 // show this particles if all particles of the type are visible
-                pd.isHidden &= ~2;
+                pd.isHidden &= ~ParticleData.typeBit;
             }
             else {
                 // always hide this particles
-                pd.isHidden |= 2;
+                pd.isHidden |= ParticleData.typeBit;
             }
         }
         ShowLinesForVisibleParticles();

@@ -49,7 +49,7 @@ public class ParticleSystemController : MonoBehaviour
 
     // The particle data of the current particle being handled
     ParticleData theParticleData; // The particle data of the current particle being processed
-    Color32[] trailColors = new Color32[80]; // List of current trail colors, which are derived from the particle's color and alpha (intensity).
+    Color32[] trailColors = new Color32[ParticleTrail.trailLength4]; // List of current trail colors, which are derived from the particle's color and alpha (intensity).
 
     // Trail stuff
     ParticleTrail theTrail; // The particle trail of the current particle being processed
@@ -58,9 +58,9 @@ public class ParticleSystemController : MonoBehaviour
     private float trailRadius; // Radius of the cylinder that will be used to draw the particle trail (scaled value).
 
     // Colors used to draw the trails' vertices. Intensities are used to make the trail tail fade away.
-    static readonly byte[] clearIntensities = new byte[20]; // These intensities are associated with invisible trails.
-    static readonly byte[] dimIntensities = new byte[20]; // These intensities are associated with dim trails.
-    static readonly byte[] brightIntensities = new byte[20]; // These intensities are associated with bright trails.
+    static readonly byte[] clearIntensities = new byte[ParticleTrail.trailLength]; // These intensities are associated with invisible trails.
+    static readonly byte[] dimIntensities = new byte[ParticleTrail.trailLength]; // These intensities are associated with dim trails.
+    static readonly byte[] brightIntensities = new byte[ParticleTrail.trailLength]; // These intensities are associated with bright trails.
 
     // The trail vertices and normals of the current trail being displayed.
     Vector3[] theTrailVertices;
@@ -118,7 +118,7 @@ public class ParticleSystemController : MonoBehaviour
         // The intensities of each new instance of this class are the same (static constructor)
         var i = 19;
         var di = i;
-        for (var ii = 0; ii < 20; ii++)
+        for (var ii = 0; ii < ParticleTrail.trailLength; ii++)
         {
             clearIntensities[ii] = 0;
             dimIntensities[ii] = (byte)(di < 128 ? di : 128);
@@ -200,7 +200,7 @@ public class ParticleSystemController : MonoBehaviour
         sqrMinVertexDistanceScaled = sqrMinVertexDistance * (inverseBelleIIScale * inverseBelleIIScale); // This is used to check if a new circular sector is needed when drawing the trail.
 
         // All the colors of the trail vertices are the same as the corresponding particle's color.
-        for (var i = 0; i < 80; i++)
+        for (var i = 0; i < ParticleTrail.trailLength4; i++)
         {
             trailColors[i] = theColor;
         }
@@ -786,20 +786,20 @@ public class ParticleSystemController : MonoBehaviour
         // Where the trail begins relative to the particleTrailVertices array from ParticleSystemManager. Since
         // we are using circular buffers we must be careful about the indices, particularly on the the trail tail.
         int tailIndex = theTrail.head + theTrail.size;
-        if (tailIndex >= 20)
+        if (tailIndex >= ParticleTrail.trailLength)
         {
-            tailIndex -= 20;
+            tailIndex -= ParticleTrail.trailLength;
         }
 
         trailsDrawer.GetVerticesAndNormals(ref theTrail, position, trailRadius, tailIndex);
         theTrail.lastPosition = position;
 
         // Next cycle use the new tail, unless we already reached the max. length of the trail
-        if (theTrail.size == 20) // Trail is already fully set and we must shift to the right by one position
+        if (theTrail.size == ParticleTrail.trailLength) // Trail is already fully set and we must shift to the right by one position
         {
             theTrail.head++;
 
-            if (theTrail.head == 20)
+            if (theTrail.head == ParticleTrail.trailLength)
             {
                 theTrail.head = 0;
             }
@@ -822,10 +822,10 @@ public class ParticleSystemController : MonoBehaviour
         {
             // When we have just one vertex we just stretch its future postion. Therefore, we don't have to advance the trail head's position index ahead.
             AddPointToTrail(currentPosition);
-            if (trailSize == 20) // If the trail already has the max. number of vertices then update heads position
+            if (trailSize == ParticleTrail.trailLength) // If the trail already has the max. number of vertices then update heads position
             {
                 ++head;
-                if (head == 20)
+                if (head == ParticleTrail.trailLength)
                 {
                     head = 0;
                 }
@@ -839,18 +839,18 @@ public class ParticleSystemController : MonoBehaviour
         {
             // Where the trail ends relative to the particleTrailVertices array from ParticleSystem Manager.
             int tailIndex = head + trailSize;
-            if (tailIndex >= 20)
+            if (tailIndex >= ParticleTrail.trailLength)
             {
-                tailIndex -= 20;
+                tailIndex -= ParticleTrail.trailLength;
             }
 
             trailsDrawer.GetVerticesAndNormals(ref theTrail, currentPosition, trailRadius, tailIndex);
 
             // Next cycle use the new tail, unless we already reached the max. length of the trail
-            if (trailSize == 20) // If the trail already has the max. number of vertices then update heads position
+            if (trailSize == ParticleTrail.trailLength) // If the trail already has the max. number of vertices then update heads position
             {
                 ++head;
-                if (head == 20)
+                if (head == ParticleTrail.trailLength)
                 {
                     head = 0;
                 }
@@ -870,7 +870,7 @@ public class ParticleSystemController : MonoBehaviour
         {
             trailColors[headTimesFour].a = trailColors[headTimesFour + 1].a = trailColors[headTimesFour + 2].a = trailColors[headTimesFour + 3].a = intensities[i];
             headTimesFour += 4;
-            if(headTimesFour == 80)
+            if(headTimesFour == ParticleTrail.trailLength4)
             {
                 headTimesFour = 0;
             }
@@ -896,7 +896,7 @@ public class ParticleSystemController : MonoBehaviour
             if (trackID < 0)
             {
                 // clear the hidden bit of secondaries, since this particle is up and running
-                theParticleData.isHidden &= ~8;
+                theParticleData.isHidden &= ~ParticleData.beamParticleBit;
 
                 // it it as a secondary, return a "dim" version of the particle
                 // Secondaries are MC particles that were not borth in the experiment, for instance if anotehr tracks
@@ -913,7 +913,7 @@ public class ParticleSystemController : MonoBehaviour
         {
             if (trackID < 0) // hide all secondaries that are dead
             {
-                theParticleData.isHidden |= 8;
+                theParticleData.isHidden |= ParticleData.beamParticleBit;
             }
             // Hide the particle in the visualization if the bit is set or showDeadParticles is not set
             return theParticleData.isHidden == 0 ? deadParticleColor : clearColor;
@@ -943,8 +943,8 @@ public class ParticleSystemController : MonoBehaviour
     {
         myParticleSystemRenderer.enabled = bStateOnOff;
 
-        int showMask = ~2;
-        int hideMask = 2;
+        int showMask = ~ParticleData.typeBit;
+        int hideMask = ParticleData.typeBit;
         for (var ii = particlesFirstIndex; ii < particlesLastIndex; ii++)
         {
             theParticleData = particles[ii];

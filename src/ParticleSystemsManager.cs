@@ -12,8 +12,8 @@ public class ParticleSystemsManager : MonoBehaviour {
     LinesDrawer trailsDrawer;
 
     int nParticleSystemControllersInUse = 0;
-    List<ParticleSystemController> particleSystemControllers = new List<ParticleSystemController>(30);
-    Dictionary<int, ParticleSystemController> particleSystemControllersByType = new Dictionary<int, ParticleSystemController>(30);
+    List<ParticleSystemController> particleSystemControllers = new List<ParticleSystemController>(Const.Types);
+    Dictionary<int, ParticleSystemController> particleSystemControllersByType = new Dictionary<int, ParticleSystemController>(Const.Types);
     [HideInInspector]
     public bool bShowDeadParticles = true;
 
@@ -22,13 +22,13 @@ public class ParticleSystemsManager : MonoBehaviour {
     bool bReady = false;
 
     int nSelectionRingsInUse = 0;
-    List<GameObject> selectionRings = new List<GameObject>(10);
-    Dictionary<int, GameObject> selectedParticleSelectionRings = new Dictionary<int, GameObject>(10);
+    List<GameObject> selectionRings = new List<GameObject>(Const.SelectedParticles);
+    Dictionary<int, GameObject> selectedParticleSelectionRings = new Dictionary<int, GameObject>(Const.SelectedParticles);
     Vector3 selectionRingScale;
 
     int nParticleDisplayUIsInUse = 0;
-    List<ParticleDisplayUIController> particleDisplayUIControllers = new List<ParticleDisplayUIController>(10);
-    Dictionary<int, ParticleDisplayUIController> selectedParticleDisplayUIControllers = new Dictionary<int, ParticleDisplayUIController>(10);
+    List<ParticleDisplayUIController> particleDisplayUIControllers = new List<ParticleDisplayUIController>(Const.SelectedParticles);
+    Dictionary<int, ParticleDisplayUIController> selectedParticleDisplayUIControllers = new Dictionary<int, ParticleDisplayUIController>(Const.SelectedParticles);
     Vector3 particleDisplayUIControllerScale;
 
     GameObject highlightRing;
@@ -68,15 +68,15 @@ public class ParticleSystemsManager : MonoBehaviour {
 
     // storing trails of multiple particles
     [HideInInspector]
-    public List<ParticleTrail> particleTrails = new List<ParticleTrail>(3500);
-    List<int> particleTrailFreeIndices = new List<int>(3500);
-    List<int> reverseIndices = new List<int>(3500);
-    int nParticleTrailFreeIndices = 3500;
+    public List<ParticleTrail> particleTrails = new List<ParticleTrail>(Const.LiveTrackIDs);
+    List<int> particleTrailFreeIndices = new List<int>(Const.LiveTrackIDs);
+    List<int> reverseIndices = new List<int>(Const.LiveTrackIDs);
+    int nParticleTrailFreeIndices = Const.LiveTrackIDs;
 
     // for dealing with Monte Carlo parents/children
     Dictionary<int, ParticleData> particlesByTrackID = new Dictionary<int, ParticleData>();
     Dictionary<int, List<ParticleData>> particlesByParentID = new Dictionary<int, List<ParticleData>>();
-    Dictionary<int, List<ParticleData>> familyTree = new Dictionary<int, List<ParticleData>>(30);
+    Dictionary<int, List<ParticleData>> familyTree = new Dictionary<int, List<ParticleData>>(Const.Types);
 
     float belleIIScale = 1.0f;
     float userSpriteSizeScale = 1.0f;
@@ -99,25 +99,25 @@ public class ParticleSystemsManager : MonoBehaviour {
         cameraTransform = GameObject.FindWithTag("MainCamera").transform;
         playerController = PlayerController.instance;
 
-        for (int i = 0; i < 30; i++) {
+        for (int i = 0; i < Const.Types; i++) {
             GameObject go = Instantiate(particleSystemPrefab, Vector3.zero, Quaternion.identity, this.transform);
             go.transform.localPosition = Vector3.zero;
             particleSystemControllers.Add(go.GetComponent<ParticleSystemController>());
         }
 
-        for (int i = 0; i < 3500; i++) {
+        for (int i = 0; i < Const.LiveTrackIDs; i++) {
             particleTrails.Add(new ParticleTrail());
             particleTrailFreeIndices.Add(i);
             reverseIndices.Add(i);
         }
 
-        for (int i = 0; i < 10; i++) {
+        for (int i = 0; i < Const.SelectedParticles; i++) {
             GameObject go = Instantiate(selectionRingPrefab, Vector3.zero, Quaternion.identity, this.transform);
             go.SetActive(false);
             selectionRings.Add(go);
         }
 
-        for (int i = 0; i < 10; i++) {
+        for (int i = 0; i < Const.SelectedParticles; i++) {
             GameObject go = Instantiate(displayUIPrefab, Vector3.zero, Quaternion.identity, this.transform);
             go.SetActive(false);
             particleDisplayUIControllers.Add(go.GetComponent<ParticleDisplayUIController>());
@@ -276,7 +276,7 @@ public class ParticleSystemsManager : MonoBehaviour {
             if (!reachedEndOfEvent) {
                 reachedEndOfEvent = true;
                 particlePathLinesManager.HideAllLines();
-                HideAllParticles(4);
+                HideAllParticles(ParticleData.eventBit);
                 highlightRing.SetActive(false);
                 particleDetectorInteractionManager.ForceDisplayState(true);
                 particleDetectorInteractionManager.ShowHitsForAllParticles();
@@ -285,7 +285,7 @@ public class ParticleSystemsManager : MonoBehaviour {
             if (reachedEndOfEvent) {
                 reachedEndOfEvent = false;
                 particlePathLinesManager.ShowAllLines();
-                ShowAllParticles(4);
+                ShowAllParticles(ParticleData.eventBit);
                 particleDetectorInteractionManager.SetDisplayState(particleDetectorInteractionManager.GetDisplayState());
                 particleDetectorInteractionManager.ShowHitsForVisibleParticles();
             }
@@ -444,7 +444,7 @@ public class ParticleSystemsManager : MonoBehaviour {
         bReady = false;
 
         // set all particles to invisible
-        HideAllParticles(4);
+        HideAllParticles(ParticleData.eventBit);
 
         // set all particle system controllers to dead
         for (int i = 0; i < nParticleSystemControllersInUse; i++) {
@@ -690,7 +690,7 @@ public class ParticleSystemsManager : MonoBehaviour {
     }
 
     public void UnfocusParticleChains() {
-        ShowAllParticles(1);
+        ShowAllParticles(ParticleData.focusBit);
         particlePathLinesManager.ShowLinesForVisibleParticles();
         particleDetectorInteractionManager.ShowHitsForVisibleParticles();
 
@@ -699,7 +699,7 @@ public class ParticleSystemsManager : MonoBehaviour {
 
     public void FocusParticleChain(int trackID) {
         if (isFocused) {
-            ShowAllParticles(1);
+            ShowAllParticles(ParticleData.focusBit);
             particlePathLinesManager.ShowLinesForVisibleParticles();
             particleDetectorInteractionManager.ShowHitsForVisibleParticles();
             isFocused = false;
@@ -721,7 +721,7 @@ public class ParticleSystemsManager : MonoBehaviour {
         }
 
         // hide all but beampipe
-        HideAllNonBeamParticles(1);
+        HideAllNonBeamParticles(ParticleData.focusBit);
 
         familyTree.Clear();
 
@@ -749,7 +749,7 @@ public class ParticleSystemsManager : MonoBehaviour {
             familyTree.Add(particleType, new List<ParticleData>());
         }
 
-        particleData.isHidden &= -2;
+        particleData.isHidden &= ~ParticleData.focusBit;
         particleData.currentState = ParticleState.Undefined;
         familyTree[particleType].Add(particleData);
     }

@@ -26,9 +26,9 @@ public class SavedParticleDataDisplayManager : MonoBehaviour
     /// Entry i of these three lists describes the same row, so every remove or reorder must apply
     /// to all three.
     /// </summary>
-    private List<SavedParticleData> savedParticleData = new List<SavedParticleData>(16);//SavedParticleData object is allocated by new
-    private List<GameObject> displayGOs = new List<GameObject>(16);//Game Object is allocated by Instantiate()
-    private List<SavedParticleDataDisplayController> controllers = new List<SavedParticleDataDisplayController>(16);//Controller is found by GetComponent()
+    private List<SavedParticleData> savedParticleData = new List<SavedParticleData>(Const.DisplayRows);//SavedParticleData object is allocated by new
+    private List<GameObject> displayGOs = new List<GameObject>(Const.DisplayRows);//Game Object is allocated by Instantiate()
+    private List<SavedParticleDataDisplayController> controllers = new List<SavedParticleDataDisplayController>(Const.DisplayRows);//Controller is found by GetComponent()
     /// <summary>
     /// Count of leading entries in use, from 0 to 16; GetRow, the sum and ClearList read only this
     /// prefix.
@@ -48,7 +48,7 @@ public class SavedParticleDataDisplayManager : MonoBehaviour
     void Start()
     {
         // Pool size 16 must agree with IsFull and with the guard in SaveParticle.
-        for (int i=0; i<16; i++) {
+        for (int i=0; i<Const.DisplayRows; i++) {
 
             // allocate memory for each data and display and controller objects just once (avoid allocating memory after that)
             savedParticleData.Add(new SavedParticleData());
@@ -90,7 +90,7 @@ public class SavedParticleDataDisplayManager : MonoBehaviour
 
 
     public bool IsFull() {
-        return nRowsInUse >= 16;
+        return nRowsInUse >= Const.DisplayRows;
     }
 
 
@@ -111,7 +111,7 @@ public class SavedParticleDataDisplayManager : MonoBehaviour
 
         // With 16 rows in use the call returns at once, before the lookup for an already saved
         // track below.
-        if (nRowsInUse >= 16) {
+        if (nRowsInUse >= Const.DisplayRows) {
             return;
         }
 
