@@ -572,10 +572,10 @@ public class DetectorModelManager : MonoBehaviour
         countdown4.SetActive(true);
 
         //countdown vars
-        Transform countdownTransform1 = countdown1.transform.GetChild(0).transform;
-        Transform countdownTransform2 = countdown2.transform.GetChild(0).transform;
-        Transform countdownTransform3 = countdown3.transform.GetChild(0).transform;
-        Transform countdownTransform4 = countdown4.transform.GetChild(0).transform;
+        Transform countdownTransform1 = countdown1.transform.GetChild(0);
+        Transform countdownTransform2 = countdown2.transform.GetChild(0);
+        Transform countdownTransform3 = countdown3.transform.GetChild(0);
+        Transform countdownTransform4 = countdown4.transform.GetChild(0);
 
         Image countdownArc1 = countdownTransform1.Find("Foreground").GetComponent<Image>();
         Image countdownArc2 = countdownTransform2.Find("Foreground").GetComponent<Image>();
@@ -612,7 +612,7 @@ public class DetectorModelManager : MonoBehaviour
 
             //calculate transparency alpha based on the frame count percent,
             //and use that percentage to setup the lerp of the color from transparent to visible
-            float alphaval = (float)Math.Min(1.5f * (countdownFrameCount - i) / countdownFrameCount, 1.0f);
+            float alphaval = Math.Min(1.5f * (countdownFrameCount - i) / countdownFrameCount, 1.0f);
             SetContainerTransparency(alphaval);
             if(TimeManager.instance.GetPausedStatus() != paused) {paused = !paused;}
             if(!paused) {i+=advanceFadeCounter;}

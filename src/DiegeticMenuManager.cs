@@ -353,7 +353,7 @@ public class DiegeticMenuManager : MonoBehaviour
             GameObject newMarker = Instantiate(pointOfInterestTimelineMarkerPrefab, timelineSlider.transform);
             newMarker.transform.localRotation = new Quaternion(0, 0, 0, 0);
             newMarker.transform.localScale = new Vector3(1, 1, 1);
-            newMarker.GetComponent<Transform>().localPosition = new Vector3(0, 14, 0);
+            newMarker.transform.localPosition = new Vector3(0, 14, 0);
             newMarker.name = label;
             float viewablePosition = Utility.Map(time,
                                                  0,

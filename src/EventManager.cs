@@ -452,8 +452,7 @@ public class EventManager : MonoBehaviour
 
                 theParticleData.trailIndex = -1;
 
-                int trackID = GetInt(columnIndex[TRACKID] + 1, columnIndex[PARENT_TRACKID]);
-                theParticleData.trackID = trackID;
+                theParticleData.trackID = GetInt(columnIndex[TRACKID] + 1, columnIndex[PARENT_TRACKID]);
 
                 theParticleData.parentTrackID = GetInt(columnIndex[PARENT_TRACKID] + 1, columnIndex[PARTICLETYPE]);
 

@@ -34,7 +34,7 @@ public class MenuParticleTypeSelectionScrollViewController : MonoBehaviour
         int currentCount = particleTypes.Count;
         while (n > currentCount)
         {
-            currentCount = (int)(currentCount + currentCount/2);
+            currentCount = currentCount + currentCount/2;
         }
         particleTypeGOs.Capacity = currentCount;
         particleTypes.Capacity = currentCount;

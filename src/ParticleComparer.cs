@@ -19,7 +19,6 @@ public class ParticleComparer : IComparer<ParticleData>
 
             int type1 = x.particleTypeIndex;
             int type2 = y.particleTypeIndex;
-            int result;
             if(type1 == type2)
             {
                 //in the event of a tie, compare track ID
@@ -27,8 +26,7 @@ public class ParticleComparer : IComparer<ParticleData>
                 type2 = y.trackID;
             }
 
-            result = type1.CompareTo(type2);
-            return result;
+            return type1.CompareTo(type2);
         }
     }
 }

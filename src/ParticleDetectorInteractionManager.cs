@@ -133,9 +133,6 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
         Vector3 posAfter = particleMeasurements[measurementIndex + 1].position;
         Vector3 pos = 0.5f*(posBefore + posAfter);
 
-        Color32 _brightColor = (Color32) brightColor;
-        Color32 _darkColor = (Color32) darkColor;
-        
         // multiple detector layers are tedious but needed sometimes
         int detectorIndex = particleMeasurements[measurementIndex].detectorIndex;
 
@@ -219,8 +216,7 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
                 audioGO.SetActive(false);
                 hitAudioSources.Add(audioSource);
                 hitAudioGOs.Add(audioGO);
-                Transform audioTransform = audioGO.transform;
-                hitAudioTransforms.Add(audioTransform);
+                hitAudioTransforms.Add(audioGO.transform);
                 hitAudioPlaying.Add(false);
             }
         }
@@ -235,8 +231,8 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
         hitSizes.Add(size);
         // should we save this in physics time instead?
         hitTimes.Add(0.5f*(particleTimeStamps[measurementIndex] + particleTimeStamps[measurementIndex+1]));
-        hitBrightColors.Add(_brightColor);
-        hitDarkColors.Add(_darkColor);
+        hitBrightColors.Add(brightColor);
+        hitDarkColors.Add(darkColor);
     }
 
     Transform belleIITransform;

@@ -38,8 +38,8 @@ public class ParticlePathLinesManager : MonoBehaviour
             particlePathLinesControllers.Add(pathLinesControllerGO.GetComponent<ParticlePathLinesController>());
         }
         eventManager = EventManager.instance;
-        eventManager.OnEventParsing += new EventManager.EventParsingHandler(Kill);
-        eventManager.OnEventLoaded += new EventManager.EventLoadedHandler(DrawLines);
+        eventManager.OnEventParsing += Kill;
+        eventManager.OnEventLoaded += DrawLines;
         // this is also very greedy
         linesDrawerGO = Instantiate(linesDrawerPrefab, Vector3.zero, Quaternion.identity, transform);
         // maintain the small relative offset while springing to life

@@ -37,7 +37,7 @@ public class ParticleSystemsManager : MonoBehaviour {
     [HideInInspector]
     public List<int> nearestParticleIndex = new List<int>(100);
     [HideInInspector]
-    public float nearestParticleDistance = default(float);
+    public float nearestParticleDistance;
     [HideInInspector]
     public bool changedRay = true;
     [HideInInspector]

@@ -213,7 +213,7 @@ public class PlayerController : MonoBehaviour
             hapticPulseCountdown -= Time.fixedDeltaTime;
         }
 
-        if ((ovrHapticTimer) > 0f)
+        if (ovrHapticTimer > 0f)
         {
             ovrHapticTimer -= Time.fixedDeltaTime;
 
@@ -1291,17 +1291,16 @@ public class PlayerController : MonoBehaviour
         oculusHeadset = true;
 
         Transform cameraRig = transform.Find("CameraRig");
-        GameObject gameObject = cameraRig.gameObject;
 
         if (oculusHeadset)
         {
-            gameObject.AddComponent<OVRManager>();
+            cameraRig.gameObject.AddComponent<OVRManager>();
 
             OVRHapticsClip clip = new OVRHapticsClip();
 
             if (clip.Samples.Length > 0)
             {
-                byte[] samples = new byte[10] { 0, 75, 0, 75, 0, 75, 0, 75, 0, 75 };
+                byte[] samples = new byte[] { 0, 75, 0, 75, 0, 75, 0, 75, 0, 75 };
                 vibration = new OVRHapticsClip(samples, samples.Length);
             }
         }

@@ -32,8 +32,8 @@ public class SavedParticleDataDisplayController : MonoBehaviour
     /// <summary>
     /// White at alpha 26 of 255 (about 10% opacity), used for the sum row's toggle background.
     /// </summary>
-    private Color32 sumBkgdColor = new Color32((byte)255,(byte)255,(byte)255, (byte)26);
-    private Color32 sumTextColor = new Color32((byte)255,(byte)255,(byte)255,(byte)255);
+    private Color32 sumBkgdColor = new Color32(255, 255, 255, 26);
+    private Color32 sumTextColor = new Color32(255, 255, 255, 255);
 
     // Start is called before the first frame update
     void Start() {

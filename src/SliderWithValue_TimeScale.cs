@@ -34,8 +34,7 @@ public class SliderWithValue_TimeScale : MonoBehaviour
 
     void UpdateValue(float value) {
 
-        float slowMoValue = value;
         // With decimals 2 and unit "x", 0.5 shows as "0.50 x".
-        numberLabel.text = (slowMoValue).ToString("n"+decimals) + " "+unit;
+        numberLabel.text = value.ToString("n"+decimals) + " "+unit;
     }
 }
