@@ -68,8 +68,8 @@ public class ParticleDetectorInteractionManager : MonoBehaviour
         points = new ParticleSystem.Particle[pointsCapacity];
         // prepare the audio sources
         audioSources = GetComponentsInChildren<AudioSource>();
-        foreach(var go in audioSources) {
-            go.gameObject.SetActive(false);
+        foreach(var source in audioSources) {
+            source.gameObject.SetActive(false);
         }
         for(int hit = 0; hit < maxHits; hit++) {
             AudioSource audioSource = Instantiate(audioSources[0], transform);

@@ -34,11 +34,11 @@ public class ParticlePathLinesController : MonoBehaviour
         ParticleData pdt = particles[particleFirstIndex];
         int particleTypeIndex = pdt.particleTypeIndex;
         var lineColor = eventManager.spriteColorByIndex[particleTypeIndex];
-        bool bData = eventManager.isOpticalPhotonByIndex[particleTypeIndex];
-        lineColor.a = bData ? (byte)0x33 : (byte)0x4D;
+        bool isOpticalPhoton = eventManager.isOpticalPhotonByIndex[particleTypeIndex];
+        lineColor.a = isOpticalPhoton ? (byte)0x33 : (byte)0x4D;
         float belleIIscale = SimulationTransformManager.instance.GetBelleIITransform().localScale.x;
         float inverseUndoLtransformScale = Mathf.Sqrt(1/belleIIscale);
-        float radius = (bData ? 0.0015f : 0.003f) * inverseUndoLtransformScale;
+        float radius = (isOpticalPhoton ? 0.0015f : 0.003f) * inverseUndoLtransformScale;
         for (int i = particleFirstIndex; i < particleLastIndex; i++)
         {
             pdt = particles[i];
@@ -64,8 +64,8 @@ public class ParticlePathLinesController : MonoBehaviour
     public void SetDisplayStateByParticleVisibility() {
         ParticleData pd = particles[particleFirstIndex];
         int particleTypeIndex = pd.particleTypeIndex;
-        bool bData = eventManager.isOpticalPhotonByIndex[particleTypeIndex];
-        byte alpha = bData ? (byte)0x33 : (byte)0x4D;
+        bool isOpticalPhoton = eventManager.isOpticalPhotonByIndex[particleTypeIndex];
+        byte alpha = isOpticalPhoton ? (byte)0x33 : (byte)0x4D;
         for (int i = particleFirstIndex; i < particleLastIndex; i++)
         {
             pd = particles[i];

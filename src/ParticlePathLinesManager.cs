@@ -120,13 +120,13 @@ public class ParticlePathLinesManager : MonoBehaviour
     public ParticlePathLinesController GetNextParticlePathLinesController() {
         int thisController = nParticlePathLinesControllersInUse;
         nParticlePathLinesControllersInUse++;
-        int inUse = particlePathLinesControllers.Count;
-        if(nParticlePathLinesControllersInUse > inUse) {
-            while(nParticlePathLinesControllersInUse > inUse) {
-                inUse += inUse / 2;
+        int count = particlePathLinesControllers.Count;
+        if(nParticlePathLinesControllersInUse > count) {
+            while(nParticlePathLinesControllersInUse > count) {
+                count += count / 2;
             }
-            particlePathLinesControllers.Capacity = inUse;
-            int extraRequired = inUse - particlePathLinesControllers.Count;
+            particlePathLinesControllers.Capacity = count;
+            int extraRequired = count - particlePathLinesControllers.Count;
             for(int i = 0; i < extraRequired; i++) {
                 GameObject pathLinesControllerGO = Instantiate(pathLinesControllerPrefab, Vector3.zero, Quaternion.identity, transform);
                 // maintain the small relative offset while springing to life
@@ -141,8 +141,8 @@ public class ParticlePathLinesManager : MonoBehaviour
 
     public void Kill() {
         for(int i = 0; i < nParticlePathLinesControllersInUse; ++i) {
-            ParticlePathLinesController ppppc = particlePathLinesControllers[i];
-            ppppc.Kill();
+            ParticlePathLinesController pppc = particlePathLinesControllers[i];
+            pppc.Kill();
         }
         nParticlePathLinesControllersInUse = 0;
         return;

@@ -258,8 +258,8 @@ public class ParticleSystemsManager : MonoBehaviour {
             }
 
             Vector3 newGazeTransformPosition = cameraTransform.position;
-            float distanceVector = (newGazeTransformPosition - (nearestParticlePosition * belleIIScale + belleIITransform.position)).magnitude;
-            gazePointerManager.SetPosition(newGazeTransformPosition + (rayDirection * distanceVector), rayDirection, false);
+            float distance = (newGazeTransformPosition - (nearestParticlePosition * belleIIScale + belleIITransform.position)).magnitude;
+            gazePointerManager.SetPosition(newGazeTransformPosition + (rayDirection * distance), rayDirection, false);
             gazePointerManager.meshRendererMaterial.color = Color.yellow;
 
             if (playerController.GetSubmitButtonDown() && !selectedParticleSelectionRings.ContainsKey(randomNearestParticleIndex)) {
@@ -360,17 +360,17 @@ public class ParticleSystemsManager : MonoBehaviour {
         selectedParticleSelectionRings.Remove(selectedParticleIndex);
 
         // display information
-        ParticleDisplayUIController nextParticleDisplayUIController = selectedParticleDisplayUIControllers[selectedParticleIndex];
-        nextParticleDisplayUIController.gameObject.SetActive(false);
+        ParticleDisplayUIController selectedParticleDisplayUIController = selectedParticleDisplayUIControllers[selectedParticleIndex];
+        selectedParticleDisplayUIController.gameObject.SetActive(false);
 
-        int nextParticleDisplayUIControllerDetector = nextParticleDisplayUIController.GetInhabitedDetectorIndex();
-        if (nextParticleDisplayUIControllerDetector >= 0) {
-            detectorModelManager.DeHighlightDetector(eventManager.detectorByIndex[nextParticleDisplayUIControllerDetector]);
+        int inhabitedDetectorIndex = selectedParticleDisplayUIController.GetInhabitedDetectorIndex();
+        if (inhabitedDetectorIndex >= 0) {
+            detectorModelManager.DeHighlightDetector(eventManager.detectorByIndex[inhabitedDetectorIndex]);
         }
-        nextParticleDisplayUIController.SetInhabitedDetectorIndex(-1);
+        selectedParticleDisplayUIController.SetInhabitedDetectorIndex(-1);
 
-        particleDisplayUIControllers.Remove(nextParticleDisplayUIController);
-        particleDisplayUIControllers.Add(nextParticleDisplayUIController);
+        particleDisplayUIControllers.Remove(selectedParticleDisplayUIController);
+        particleDisplayUIControllers.Add(selectedParticleDisplayUIController);
         // decrement in-use counter
         nParticleDisplayUIsInUse--;
         // remove from map from index to displayer
@@ -562,10 +562,10 @@ public class ParticleSystemsManager : MonoBehaviour {
     public void ReleaseParticleTrail(int n) {
         int index = reverseIndices[n];
         if (index != nParticleTrailFreeIndices) {
-            int numInUse = particleTrailFreeIndices[nParticleTrailFreeIndices];
-            particleTrailFreeIndices[index] = numInUse;
+            int inUse = particleTrailFreeIndices[nParticleTrailFreeIndices];
+            particleTrailFreeIndices[index] = inUse;
             particleTrailFreeIndices[nParticleTrailFreeIndices] = n;
-            reverseIndices[numInUse] = index;
+            reverseIndices[inUse] = index;
             reverseIndices[n] = nParticleTrailFreeIndices;
         }
         nParticleTrailFreeIndices++;
