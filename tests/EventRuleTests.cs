@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The rules the event jobs rest on: how EventManager reads fields and rows and orders particles, and how the clock
+// The rules that event loading and playback rest on: how EventManager reads fields and rows and orders particles, and how the clock
 // ends and loops an event.
 public class EventRuleTests
 {

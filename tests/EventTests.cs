@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 2-8: event list, reading and parsing, playback, pause, time and speed, loop and cycle, loading a chosen event.
+// Event list, reading and parsing, playback, pause, time and speed, loop and cycle, loading a chosen event.
 public class EventTests
 {
     internal const string Hits = "BelleIISimulation/BelleII/DetectorHits", Systems = "BelleIISimulation/BelleII/ParticleSystems";
@@ -101,7 +101,7 @@ public class EventTests
         return png.ToArray();
     }
 
-    // Job 2: events.lis (comments, blank lines, a short row) fills the Events dropdown and loads the title images;
+    // events.lis (comments, blank lines, a short row) fills the Events dropdown and loads the title images;
     // events.url names an http folder that gives the list and files; with no list the bundles' events are listed.
     [Fact]
     public void EventListComesFromTheFolderTheUrlOrTheBundles()
@@ -162,7 +162,7 @@ public class EventTests
         }
     }
 
-    // Job 3: with only z.csv.gz there, the gzip is inflated and parsed: particles sorted by type, the file's masses
+    // With only z.csv.gz there, the gzip is inflated and parsed: particles sorted by type, the file's masses
     // and charges, the constants' colours (the default for an unknown type); the loading text shows while reading.
     [Fact]
     public void GzippedEventIsReadAndParsed()
@@ -184,7 +184,7 @@ public class EventTests
         Assert.Equal(new[] { new Color32(255, 0, 255, 50), new Color32(0, 210, 70, 255) }, e.spriteColorByIndex);
     }
 
-    // Job 4: after the countdown particles move along their tracks with trails and path lines; hits light up at
+    // After the countdown particles move along their tracks with trails and path lines; hits light up at
     // their times (CDC on sense-wire radii, ECL clustered, photons on TOP/ARICH sensors); past the end only the hits.
     [Fact]
     public void EventPlaysWithTrailsLinesAndHits()
@@ -251,7 +251,7 @@ public class EventTests
         Assert.Equal(3600, e.particles.Take(e.nParticlesInUse).Select(p => p.trailIndex).Where(t => t >= 0).Distinct().Count());
     }
 
-    // Job 5: X and the menu's pause toggle pause and resume; the timeboard is red while paused, green while running.
+    // X and the menu's pause toggle pause and resume; the timeboard is red while paused, green while running.
     [Fact]
     public void PauseAndResume()
     {
@@ -272,7 +272,7 @@ public class EventTests
         Assert.InRange(Session.Now - t, 1f, 1.1f);
     }
 
-    // Job 6: arrows scrub the time and change the fine speed; the timeline, fine and log sliders set them (on an event
+    // Arrows scrub the time and change the fine speed; the timeline, fine and log sliders set them (on an event
     // that starts past the timeline's first range).
     [Fact]
     public void TimeAndSpeedFollowArrowsAndSliders()
@@ -305,7 +305,7 @@ public class EventTests
         Assert.InRange(Session.Now - t, 2.45f, 2.55f);
     }
 
-    // Job 7: loop on wraps the time between loop start and end set by their buttons; loop off (cycle) reads and
+    // Loop on wraps the time between loop start and end set by their buttons; loop off (cycle) reads and
     // shows the next event at the end; the menu's loop and cycle toggles follow.
     [Fact]
     public void LoopWrapsAndCycleMovesOn()
@@ -351,7 +351,7 @@ public class EventTests
         Assert.Single(Positions(s.Run("show " + Systems)));
     }
 
-    // Job 8: choosing another event in the Events dropdown and pressing Load reads, parses and shows it, also while
+    // Choosing another event in the Events dropdown and pressing Load reads, parses and shows it, also while
     // the event loaded before it is still being parsed.
     [Fact]
     public void ChosenEventLoads()

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-// Jobs 15-21: menus, gaze UI, walking and looking, quit, back and recentre, audio, the small UI parts.
+// Menus, gaze UI, walking and looking, quit, back and recentre, audio, the small UI parts.
 public class InterfaceTests
 {
     const string Head = "Player/CameraRig/TrackingSpace/CenterEyeAnchor";
@@ -26,7 +26,7 @@ public class InterfaceTests
     // Degrees turned from one heading to another, in -180..180.
     static float Turned(float from, float to) => ((to - from) % 360f + 540f) % 360f - 180f;
 
-    // Job 15: Enter shows the menu a metre in front of the head and hides it, keys and buttons switch the menus.
+    // Enter shows the menu a metre in front of the head and hides it, keys and buttons switch the menus.
     [Fact]
     public void MenusOpenInFrontOfTheHeadAndSwitch()
     {
@@ -72,7 +72,7 @@ public class InterfaceTests
         Near(new Vector3(0f, 0f, 0.25f), Menu.transform.localPosition, 1e-4f);
     }
 
-    // Job 19: the cursor sits on the control under the gaze, Space works the controls, hidden menus are not hit.
+    // The cursor sits on the control under the gaze, Space works the controls, hidden menus are not hit.
     [Fact]
     public void GazeAndSpaceWorkTheControlsUnderTheCursor()
     {
@@ -104,7 +104,7 @@ public class InterfaceTests
         Assert.False(Menu.Enabled());
     }
 
-    // Job 16: keys and the gamepad axes of the platform move and turn the player.
+    // Keys and the gamepad axes of the platform move and turn the player.
     [Fact]
     public void KeysAndGamepadWalkAndTurn()
     {
@@ -148,7 +148,7 @@ public class InterfaceTests
         Assert.InRange(Turned(yaw, Yaw()), 5f, 30f);
     }
 
-    // Job 17: Esc or the room's edge pause and hide the world behind the quit panel; Cancel restores, Quit ends.
+    // Esc or the room's edge pause and hide the world behind the quit panel; Cancel restores, Quit ends.
     [Fact]
     public void QuitPanelHidesTheWorldAndCancelRestoresIt()
     {
@@ -178,7 +178,7 @@ public class InterfaceTests
         Assert.True(Engine.quitRequested);
     }
 
-    // Job 18: Tab goes back to the intro (which leads into the viewer again), Shift+Tab recentres, Shift+Backspace
+    // Tab goes back to the intro (which leads into the viewer again), Shift+Tab recentres, Shift+Backspace
     // shows and hides the logo wall.
     [Fact]
     public void TabGoesBackShiftTabRecentresShiftBackspaceHidesTheLogos()
@@ -206,7 +206,7 @@ public class InterfaceTests
         Assert.True(Session.Get<Toggle>("DiegeticMenu/MainMenu/Toggle_Loop").isOn);
     }
 
-    // Job 20: the menu's audio toggle and volume; losing the input focus stops time and audio until it returns,
+    // The menu's audio toggle and volume; losing the input focus stops time and audio until it returns,
     // keeping the audio off if the toggle had it off.
     [Fact]
     public void AudioFollowsTheMenuAndTheInputFocus()
@@ -231,7 +231,7 @@ public class InterfaceTests
         Assert.False(AudioListener.pause);
     }
 
-    // Job 21: the small parts as the scene uses them.
+    // The small parts as the scene uses them.
     [Fact]
     public void SmallPartsOfTheScene()
     {

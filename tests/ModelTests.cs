@@ -16,7 +16,7 @@ public class ModelTests
 
     static string[] Shown(string list) => Player.Find(Model + list).transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray();
 
-    // Job 9: section toggles and sliders, the all-section toggles and sliders, "only this", presets, the submenus, and the
+    // Section toggles and sliders, the all-section toggles and sliders, "only this", presets, the submenus, and the
     // selected particle's detector lighting up.
     [Fact]
     public void SectionsShowHideFadeAndComeBackFromAPreset()
@@ -81,7 +81,7 @@ public class ModelTests
         Assert.Equal("0.3 0.25", Material("Active_ECL").color.a.ToString("0.###") + " " + Material("Passive_IR").color.a.ToString("0.###"));
     }
 
-    // Job 10: translation fields and steps, absolute and relative scale, zoom keys, reset; the menu shows the transform and
+    // Translation fields and steps, absolute and relative scale, zoom keys, reset; the menu shows the transform and
     // the particles, hits and path lines follow the scale.
     [Fact]
     public void ModelMovesAndScalesWithItsParticlesHitsAndLines()

@@ -121,7 +121,7 @@ public class ParticleTests
     // The path-line quads the text view counts as drawn.
     static int Quads(Session s) => int.Parse(s.Run("show BelleIISimulation/BelleII/ParticlePathLines").Split(" quads ")[1].Split('\n')[0]);
 
-    // Job 11: the list holds the event's types; a type's toggle hides and shows its particles and path lines (one pressed
+    // The list holds the event's types; a type's toggle hides and shows its particles and path lines (one pressed
     // while the next event loads changes nothing); B hides and shows dead particles; the size slider; Y and the hits toggle.
     [Fact]
     public void TypesDeadParticlesSizesAndHitsShowAndHide()
@@ -177,7 +177,7 @@ public class ParticleTests
         Assert.Equal(new byte[] { 0x4D }, Lines().SelectMany(g => g).Distinct());
     }
 
-    // Job 12: aiming at a live particle rings it and turns the cursor yellow; Space selects it: a selection ring and a panel
+    // Aiming at a live particle rings it and turns the cursor yellow; Space selects it: a selection ring and a panel
     // with its type, ID and energy and momentum, initial, current (following the time) and final; Close; deselect all.
     [Fact]
     public void AimedParticlesAreRingedSelectedAndDescribed()
@@ -216,7 +216,7 @@ public class ParticleTests
         Assert.NotNull(Viewer.Panel(123456)); // "#123456", all six digits
     }
 
-    // Job 13: Focus shows only the particle's family (and the beams); pressing it again, or Unfocus, shows all; a secondary's
+    // Focus shows only the particle's family (and the beams); pressing it again, or Unfocus, shows all; a secondary's
     // Focus does nothing.
     [Fact]
     public void FocusShowsOneFamily()
@@ -307,7 +307,7 @@ public class ParticleTests
         s.Press(Viewer.Panel(trackID).transform.Find("Button_Close"));
     }
 
-    // Job 14: Save adds a row; saving again updates its current values; the include toggle shows the =Sum row; Remove takes a
+    // Save adds a row; saving again updates its current values; the include toggle shows the =Sum row; Remove takes a
     // row out and the rows below move up; a 17th save is refused; loading an event clears the wall.
     [Fact]
     public void SavedParticlesFillTheWall()

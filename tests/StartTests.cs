@@ -6,7 +6,7 @@ public class StartTests
 {
     static int Progress() => int.Parse(Session.Get<TMP_Text>("LoadingCanvas/Progress").text.TrimEnd('%', ' '));
 
-    // Job 1: the intro plays, pauses and moves on keys, shows its quit panel and back, then loads the viewer.
+    // The intro plays, pauses and moves on keys, shows its quit panel and back, then loads the viewer.
     [Fact]
     public void IntroLeadsIntoTheViewer()
     {
