@@ -286,7 +286,7 @@ public class PlayerController : MonoBehaviour
 
             if (!Mathf.Approximately(dpadAxis.y, 0f))
             {
-                interfaceManager.ModifyFinePlaybackSpeed(dpadAxis.y * ovrHapticTimerDuration);
+                interfaceManager.ModifyFinePlaybackSpeed(dpadAxis.y * 0.1f);
             }
 
             if (pressedX)
@@ -336,7 +336,7 @@ public class PlayerController : MonoBehaviour
 
             if (!Mathf.Approximately(zoom, 0))
             {
-                interfaceManager.ModifyBelleIIScaleAbsolute(zoom * hapticPulseInterval);
+                interfaceManager.ModifyBelleIIScaleAbsolute(zoom * 0.01f);
             }
 
             if (pressedShiftBackspace && cubeWallLogos)
